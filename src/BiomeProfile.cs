@@ -11,7 +11,7 @@ namespace UltimateProceduralCaves
     public sealed class BiomeProfile : ScriptableObject
     {
         [Tooltip("The cave type. Content modules can branch on this for special behaviour.")]
-        public BiomeKind kind = BiomeKind.Normal;                         // Broad cave type, used by content modules for special behaviour.
+        public BiomeKind kind = BiomeKind.Rock;                           // Broad cave type, used by content modules for special behaviour.
 
         [Tooltip("How this biome paints the rock in its zone:\nLight — recolour the rock toward Rock Color (fast, no materials).\nMaterial — cover the rock with up to five triplanar material layers stacked by height.")]
         public BiomeRenderMode renderMode = BiomeRenderMode.Light;        // Light = recolour toward Rock Color; Material = use up to five texture layers.

@@ -689,8 +689,8 @@ namespace UltimateProceduralCaves
         // A dig removes the deposits inside its sphere — their host rock is gone.
         private void OnLandscapeDeformed(LandscapeDeformOperation op)
         {
-            // Only Break operations remove deposits. Other deform types leave the ore in place.
-            if (op.Type != LandscapeDeformType.Break) return;
+            // Only Carve operations (digs) remove deposits. Other deform types leave the ore in place.
+            if (op.Type != LandscapeDeformType.Carve) return;
             HarvestNear(op.Center, op.Radius);
         }
 

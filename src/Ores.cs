@@ -47,7 +47,7 @@ namespace UltimateProceduralCaves
     // ========================= props =========================
 
     [Flags]
-    public enum PropSurface : byte { Floor = 1, Ceiling = 2, Wall = 4 }
+    public enum PropSurface : byte { None = 0, Floor = 1, Ceiling = 2, Wall = 4 }
 
     [Serializable]
     public struct BiomePropPlacement
