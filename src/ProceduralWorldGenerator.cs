@@ -442,7 +442,7 @@ namespace UltimateProceduralCaves
             }
 
             if (GetComponent<LandscapeColorRamp>() == null)
-                gameObject.AddComponent<LandscapeColorRamp>();
+                gameObject.AddComponent<LandscapeColorRamp>().material = _meshGenerator.Material;
         }
     }
 }
