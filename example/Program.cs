@@ -95,14 +95,12 @@ static class Program
             Hold(Keyboard.current.wKey, 30);
             return $"W held 1 s, from {from.ToString("F1")} to {player.position.ToString("F1")}";
         });
-        string dug = "nothing";
         Try("Dig and build", () =>
         {
             AimAtWall();
             Hold(Mouse.current.leftButton, 15);                           // the Ore Shovel digs plain rock through the Landscape Shovel
             Hold(Mouse.current.rightButton, 8);
-            dug = Edits(world.Deformer.Operations);
-            return null;                                                  // printed with the save
+            return null;                                                  // counted with the save
         });
         Try("Mining", () =>
         {
@@ -147,6 +145,7 @@ static class Program
         });
         Try("Digging", () =>
         {
+            string dug = Edits(world.Deformer.Operations);
             EditorApplication.isPlaying = false;                          // leaving Play flushes the save
             return $"{dug} in Play, {(LandscapeDestructionStore.TryLoad(world.SaveId, out var saved) ? Edits(saved) : "nothing")} in the save file";
         });
