@@ -39,6 +39,23 @@ namespace UltimateProceduralCaves.Tests
         }
 
         [Fact]
+        public void StrengthIsTheShareOfTheChangeOneEditMakes()
+        {
+            var world = TestWorld.Create();
+            TestWorld.Play();
+            float Depth(float x, float strength)
+            {
+                TestWorld.Down(x, 5f, out var surface);
+                world.ApplyOperation(LandscapeDeformOperation.Carve(surface.point, 3f, strength, 0.01f, 0f, 1f));
+                TestWorld.Down(x, 5f, out var hole);
+                return surface.point.y - hole.point.y;
+            }
+
+            Assert.InRange(Depth(-8f, 1f), 2.8f, 3.2f);
+            Assert.InRange(Depth(8f, 0.5f), 1.3f, 1.7f);   // halfway to the full carve: half as deep
+        }
+
+        [Fact]
         public void BakedEditsComeBeforeTheDigAndAChainOfSpheresIsOneTunnel()
         {
             var world = TestWorld.Create();

@@ -62,6 +62,10 @@ namespace UltimateProceduralCaves.Tests
             // Nothing built before Play: nothing to bind, so Start builds.
             var world = TestWorld.Create();
             Assert.False(world.MeshGenerator.BindBakedVolume());
+            world.SaveLandscapeInEditor = false;   // chunks kept out of the scene file don't count as baked
+            world.GenerateLandscape();
+            Assert.False(world.MeshGenerator.BindBakedVolume());
+            world.SaveLandscapeInEditor = true;
 
             // Chunks kept in the scene before Play are bound; only the chunk the saved dig reaches is rebuilt.
             world.GenerateLandscape();
