@@ -19,14 +19,15 @@ namespace UltimateProceduralCaves
         public static CaveNetworkGraph Build(CaveNetworkParams p, System.Random rng)
         {
             var g = new CaveNetworkGraph();
-            // Four tunnel radii per step leaves solid rock between neighbouring tunnels.
+            // 3.2 widest radii per step leaves more than a radius of rock between neighbouring tunnels.
             float step = Mathf.Max(4f, p.tunnelRadius.y * 3.2f);
             int cellsX = Mathf.Max(1, Mathf.FloorToInt((p.maxXZ.x - p.minXZ.x) / step));
             int cellsZ = Mathf.Max(1, Mathf.FloorToInt((p.maxXZ.y - p.minXZ.y) / step));
             // The grid is centred in the extent; cell (0,0)'s centre is half a step in.
-            Vector2 origin = (p.minXZ + p.maxXZ) * 0.5f - new Vector2(cellsX - 1, cellsZ - 1) * (step * 0.5f);
             Vector2 mid = (p.minXZ + p.maxXZ) * 0.5f;
-            // Levels are a step apart where the middle of the world leaves room for them.
+            Vector2 origin = mid - new Vector2(cellsX - 1, cellsZ - 1) * (step * 0.5f);
+            // As many levels as fit a step apart under the middle of the world; each column spreads them
+            // from its top to its bottom.
             int levels = 1 + Mathf.Max(0, Mathf.FloorToInt((Top(p, mid.x, mid.y) - Bottom(p, mid.x, mid.y)) / step));
             int target = Mathf.Min(p.maxNodes, Mathf.Max(2, Mathf.RoundToInt(p.coverage * cellsX * cellsZ * levels)));
             if (target <= 0) return g;

@@ -85,16 +85,17 @@ namespace UltimateProceduralCaves
 
             var chambers = GetComponent<ChambersModule>();
             var surface = GetComponent<DensityGenerator>();
-            // A wall as thick as the widest carve plus a metre stays between the network and the world's
-            // sides, floor and surface, so the carving never breaks out of the mesh.
-            float wall = Mathf.Max(tunnelRadius.y, chamberRadius.y) + 1f;
+            // A wall a tunnel's radius plus a metre thick stays between the network and the world's sides
+            // and floor, so the carving never breaks out of the mesh; under the surface the roof is as
+            // thick as the widest carve plus a metre, so chambers keep theirs too.
+            float wall = tunnelRadius.y + 1f;
             var p = new CaveNetworkParams
             {
                 minXZ = minXZ + Vector2.one * wall,
                 maxXZ = maxXZ - Vector2.one * wall,
                 floorY = topY - height + wall,
                 fallbackTopY = topY,
-                topMargin = wall,
+                topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y) + 1f,
                 surfaceY = surface != null ? surface.SurfaceHeight : (Func<float, float, float>)null,
                 coverage = coverage,
                 density = density,

@@ -82,7 +82,7 @@ namespace UltimateProceduralCaves
         };
         static readonly Vector3[] Keyhole =
         {
-            new Vector3(0f, 0.3f, 0.7f), new Vector3(0f, -0.35f, 0.35f), new Vector3(0f, -0.7f, 0.3f),
+            new Vector3(0f, 0.35f, 0.65f), new Vector3(0f, -0.3f, 0.3f), new Vector3(0f, -0.7f, 0.3f),
         };
     }
 }
