@@ -13,6 +13,7 @@ namespace UltimateProceduralCaves
         public float updateInterval = 0.05f;
 
         private readonly List<Renderer> _renderers = new List<Renderer>();
+        private readonly Plane[] _planes = new Plane[6];
         private float _nextPass;                        // Time.time of the next culling pass
 
         void Update()
@@ -25,13 +26,13 @@ namespace UltimateProceduralCaves
             CollectRenderers();
             Vector3 eye = cam.transform.position;
             float maxSqr = viewDistance * viewDistance;
-            Plane[] planes = cullOutsideView ? GeometryUtility.CalculateFrustumPlanes(cam) : null;
+            if (cullOutsideView) GeometryUtility.CalculateFrustumPlanes(cam, _planes);
             foreach (Renderer r in _renderers)
             {
                 // SqrDistance is 0 inside the bounds, so the chunk the camera stands in is never
                 // distance-culled.
                 Bounds b = r.bounds;
-                r.enabled = b.SqrDistance(eye) <= maxSqr && (planes == null || GeometryUtility.TestPlanesAABB(planes, b));
+                r.enabled = b.SqrDistance(eye) <= maxSqr && (!cullOutsideView || GeometryUtility.TestPlanesAABB(_planes, b));
             }
         }
 
