@@ -90,14 +90,14 @@ static class Program
                 : network.Network.nodes.OrderByDescending(n => n.position.y).First().position;
             player.position = start;
             Frames(30);                                                   // lands on the floor
-            Look(90f, 0f);
+            Aim(LookAround(0f).OrderByDescending(h => h.distance).First().point);   // the way with the most room
             Vector3 from = player.position;
             Hold(Keyboard.current.wKey, 30);
             return $"W held 1 s, from {from.ToString("F1")} to {player.position.ToString("F1")}";
         });
         Try("Dig and build", () =>
         {
-            AimAtWall();
+            Aim(LookAround(15f).First(h => h.distance > 3.5f && h.distance < 9f).point);   // rock within reach, clear of the body
             Hold(Mouse.current.leftButton, 15);                           // the Ore Shovel digs plain rock through the Landscape Shovel
             Hold(Mouse.current.rightButton, 8);
             return null;                                                  // counted with the save
@@ -214,13 +214,9 @@ static class Program
         Look(Mathf.DeltaAngle(player.eulerAngles.y, yaw), Mathf.DeltaAngle(cam.localEulerAngles.x, pitch));
     }
 
-    /// <summary>Looks around for rock a few metres away, slightly below eye height, and aims at it.</summary>
-    static void AimAtWall()
-    {
-        for (float yaw = 0f; yaw < 360f; yaw += 20f)
-        {
-            Vector3 dir = Quaternion.Euler(15f, player.eulerAngles.y + yaw, 0f) * Vector3.forward;
-            if (Physics.Raycast(cam.position, dir, out RaycastHit hit, 9f) && hit.distance > 3.5f) { Aim(hit.point); return; }
-        }
-    }
+    /// <summary>What the camera would see, turning round in 20° steps with the given pitch (the host looking around).</summary>
+    static RaycastHit[] LookAround(float pitch)
+        => Enumerable.Range(0, 18)
+            .Select(i => Physics.Raycast(cam.position, Quaternion.Euler(pitch, i * 20f, 0f) * Vector3.forward, out RaycastHit hit, 50f) ? hit : default)
+            .Where(hit => hit.collider != null).ToArray();
 }
