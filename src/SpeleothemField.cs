@@ -95,10 +95,10 @@ namespace UltimateProceduralCaves
             bool ceiling = LandscapeScatter.TryRaycastChunk(center, Vector3.up, reach, s.mask, buffer, out RaycastHit ceilingHit)
                 && ceilingHit.normal.y <= -VerticalDot;
 
-            // Floor first, then ceiling; a failed roll still consumes its random numbers, so the
-            // sequence only depends on the hits.
-            bool mite = floor && Roll(biomes.GetBiomeAt(floorHit.point)?.stalagmites, floorHit.point, in s, rng, grid, out float miteLength, out float miteRadius);
-            bool tite = ceiling && Roll(biomes.GetBiomeAt(ceilingHit.point)?.stalactites, ceilingHit.point, in s, rng, grid, out float titeLength, out float titeRadius);
+            // Floor first, then ceiling.
+            float miteLength = 0f, miteRadius = 0f, titeLength = 0f, titeRadius = 0f;
+            bool mite = floor && Roll(biomes.GetBiomeAt(floorHit.point)?.stalagmites, floorHit.point, in s, rng, grid, out miteLength, out miteRadius);
+            bool tite = ceiling && Roll(biomes.GetBiomeAt(ceilingHit.point)?.stalactites, ceilingHit.point, in s, rng, grid, out titeLength, out titeRadius);
 
             if (mite && tite && miteLength + titeLength >= ceilingHit.point.y - floorHit.point.y)
             {
