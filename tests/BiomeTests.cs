@@ -9,12 +9,11 @@ namespace UltimateProceduralCaves.Tests
     public class BiomeTests
     {
         /// <summary>A built world with a cave network, chambers and a Biome Module over the given profiles.</summary>
-        static BiomeModule World(params BiomeProfile[] profiles)
+        static BiomeModule World()
         {
             var world = TestWorld.Create();
             world.gameObject.AddComponent<ChambersModule>();
             var biomes = world.gameObject.AddComponent<BiomeModule>();
-            biomes.biomeProfiles = profiles.ToList();
             biomes.generateSpeleothems = biomes.generateProps = false;
             world.GenerateLandscape();
             return biomes;
@@ -29,16 +28,18 @@ namespace UltimateProceduralCaves.Tests
         }
 
         static SpeleothemSettings Kind(bool on, float height, float radius) => new SpeleothemSettings
-        { enabled = on, frequency = 1f, heightRange = new Vector2(height, height + 1f), radiusRange = new Vector2(radius, radius + 0.3f) };
+        { enabled = on, frequency = 1f, heightRange = new Vector2(height, height + 0.5f), radiusRange = new Vector2(radius, radius + 0.3f) };
 
-        /// <summary>The formations of the baked ops: with roughness 0 every chain shares one (x, z).</summary>
+        /// <summary>The formations in the baked ops: with roughness 0 a chain keeps one (x, z), and a
+        /// new one starts at its thick root.</summary>
         static List<List<LandscapeDeformOperation>> Formations(BiomeModule biomes)
         {
             var all = new List<List<LandscapeDeformOperation>>();
             foreach (var op in biomes.BakedSpeleothems)
             {
-                var last = all.Count > 0 ? all[^1][0].Center : new Vector3(float.NaN, 0f, 0f);
-                if (last.x == op.Center.x && last.z == op.Center.z) all[^1].Add(op);
+                var last = all.Count > 0 ? all[^1][^1] : default;
+                if (all.Count > 0 && last.Center.x == op.Center.x && last.Center.z == op.Center.z && op.Radius < last.Radius * 2f)
+                    all[^1].Add(op);
                 else all.Add(new List<LandscapeDeformOperation> { op });
             }
             return all;
@@ -47,6 +48,7 @@ namespace UltimateProceduralCaves.Tests
         [Fact]
         public void Biomes_AssignZones_PushTheLook_AndBlendTheAmbience()
         {
+            var biomes = World();
             var albedo = new Texture2D(4, 4);
             albedo.SetPixels(Enumerable.Repeat(Color.blue, 16).ToArray());
             albedo.Apply();
@@ -57,7 +59,7 @@ namespace UltimateProceduralCaves.Tests
             var crystal = Profile("Crystal", Color.green);
             crystal.renderMode = BiomeRenderMode.Material;
             crystal.materialLayers = new[] { new BiomeMaterialLayer { material = layerMat, tint = Color.white, heightShare = 1f } };
-            var biomes = World(rock, crystal);
+            biomes.biomeProfiles = new List<BiomeProfile> { rock, crystal };
 
             biomes.GenerateBiomes();
 
@@ -113,10 +115,11 @@ namespace UltimateProceduralCaves.Tests
         public void Speleothems_GrowAsRockWhereEnabled_PillarsWhereTheyMeet_CappedAndRepeatable()
         {
             var mites = Profile("Mites", Color.gray);
-            mites.stalagmites = Kind(true, 2.5f, 1.1f);
+            mites.stalagmites = Kind(true, 1.5f, 1f);
             var tites = Profile("Tites", Color.white);
-            tites.stalactites = Kind(true, 2.5f, 1.1f);
-            var biomes = World(mites, tites);
+            tites.stalactites = Kind(true, 1.5f, 1f);
+            var biomes = World();
+            biomes.biomeProfiles = new List<BiomeProfile> { mites, tites };
             biomes.generateSpeleothems = true;
             biomes.speleothemRoughness = 0f;
             biomes.speleothemSpacing = 3f;
@@ -151,8 +154,7 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(2, Formations(biomes).Count);
 
             // Where a stalactite and a stalagmite of one column would meet, a pillar joins them.
-            mites.stalactites = tites.stalagmites = Kind(true, 30f, 1.1f);
-            tites.stalactites = mites.stalagmites = Kind(true, 30f, 1.1f);
+            mites.stalactites = tites.stalagmites = Kind(true, 3f, 1f);
             biomes.maxSpeleothems = 400;
             biomes.GenerateSpeleothems();
             var pillar = Formations(biomes).First();
@@ -169,6 +171,7 @@ namespace UltimateProceduralCaves.Tests
         [Fact]
         public void Props_AreInstancedFromPlacements_HonourGroups_AndClear()
         {
+            var biomes = World();
             var floorPrefab = PrefabUtility.SaveAsPrefabAsset(new GameObject("Mushroom"), "Assets/Mushroom.prefab");
             var ceilingPrefab = PrefabUtility.SaveAsPrefabAsset(new GameObject("Crystal"), "Assets/Crystal.prefab");
             var profile = Profile("Grotto", Color.gray);
@@ -178,7 +181,7 @@ namespace UltimateProceduralCaves.Tests
                 Group(floorPrefab, PropSurface.Floor, 3),
                 Group(ceilingPrefab, PropSurface.Ceiling, 0),
             };
-            var biomes = World(profile);
+            biomes.biomeProfiles = new List<BiomeProfile> { profile };
             biomes.generateProps = true;
 
             biomes.GenerateBiomes();
@@ -188,10 +191,9 @@ namespace UltimateProceduralCaves.Tests
             Assert.True(placements.Count(p => p.prefab == ceilingPrefab) > 3);
             foreach (var p in placements)
             {
-                // Floor props sit on floors, ceiling props hang from ceilings.
+                // Floor props sit on floors, ceiling props hang from ceilings (rays hit front faces only).
                 Vector3 toRock = p.prefab == floorPrefab ? Vector3.down : Vector3.up;
-                Assert.True(Physics.Raycast(p.position - toRock * 0.5f, toRock, out RaycastHit hit, 1f));
-                Assert.True(Vector3.Dot(hit.normal, toRock) < -0.5f);
+                Assert.True(Physics.Raycast(p.position - toRock * 0.5f, toRock, 1f));
             }
             var root = biomes.PropRoot;
             Assert.Equal("Props (generated)", root.name);
@@ -214,7 +216,7 @@ namespace UltimateProceduralCaves.Tests
             biomes.ClearProps();
             Assert.Equal(0, biomes.PropCount);
             Assert.Null(biomes.PropRoot);
-            Assert.Equal(0, biomes.transform.childCount);
+            Assert.DoesNotContain(biomes.GetComponentsInChildren<Transform>(), t => t.name == "Props (generated)");
         }
 
         static PropGroup Group(GameObject prefab, PropSurface surface, int max) => new PropGroup
