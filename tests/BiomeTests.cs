@@ -211,6 +211,7 @@ namespace UltimateProceduralCaves.Tests
             Object.DestroyImmediate(root.gameObject);
             biomes.enabled = false;
             biomes.enabled = true;
+            Assert.True(biomes.PropRoot != null);
             Assert.Equal(placements.Count, biomes.PropRoot.childCount);
 
             biomes.ClearProps();
