@@ -110,5 +110,29 @@ namespace UltimateProceduralCaves.Tests
             world.enabled = false;
             Assert.Equal(1.3f, sun.intensity);
         }
+
+        [Fact]
+        public void StartupDiagnosticsAreLoggedOnlyOnTheWebGlPlayer()
+        {
+            var logs = new List<LogType>();
+            Application.LogCallback listen = (message, trace, type) => { if (message.StartsWith("Ultimate Procedural Caves")) logs.Add(type); };
+            Application.logMessageReceived += listen;
+            try
+            {
+                TestWorld.Create();
+                TestWorld.Play();
+                Assert.Empty(logs);
+
+                Application.platform = RuntimePlatform.WebGLPlayer;
+                TestWorld.Create();
+                TestWorld.Play();
+                Assert.Equal(new[] { LogType.Error }, logs);
+            }
+            finally
+            {
+                Application.logMessageReceived -= listen;
+                Application.platform = RuntimePlatform.LinuxEditor;
+            }
+        }
     }
 }
