@@ -1,0 +1,254 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace UltimateProceduralCaves.Tests
+{
+    /// <summary>The player's tools and controller in Play on the built world, driven by the stand-in's mouse and keyboard.</summary>
+    public class PlayerToolsTests
+    {
+        // A player (CharacterController, eye camera 0.7 m above its centre) standing on the ground at (x, z), or hovering.
+        static GameObject Player(float x, float z, float hover = 0f)
+        {
+            Assert.True(TestWorld.Down(x, z, out var ground));
+            var player = new GameObject("Player");
+            player.transform.position = ground.point + Vector3.up * (1.02f + hover);
+            player.AddComponent<CharacterController>();
+            var eye = new GameObject("Eye") { tag = "MainCamera" };
+            eye.AddComponent<Camera>();
+            eye.transform.SetParent(player.transform, false);
+            eye.transform.localPosition = Vector3.up * 0.7f;
+            return player;
+        }
+
+        static Transform Eye => Camera.main.transform;
+        static void Aim(float pitch) => Eye.localRotation = Quaternion.Euler(pitch, 0f, 0f);
+        static Ray AimRay => new Ray(Eye.position, Eye.forward);
+
+        // Presses for one frame, or holds for the given frames, then releases (the release is seen next frame).
+        static void Click(UnityEngine.InputSystem.Controls.ButtonControl button, int frames = 1)
+        {
+            button.Press();
+            TestWorld.Step(frames);
+            button.Release();
+            TestWorld.Step(1);
+        }
+
+        static List<LandscapeDeformOperation> Edits(ProceduralWorldGenerator world)
+        {
+            var ops = new List<LandscapeDeformOperation>();
+            world.Deformed += ops.Add;
+            return ops;
+        }
+
+        // ---------------------------------------------------------------- Landscape Shovel
+
+        [Fact]
+        public void ShovelBuildsIntoOpenAirWhileHeldAndDigsWhereAimedAtTheWheelsSize()
+        {
+            var world = TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            var shovel = player.AddComponent<LandscapeShovel>();
+            var dug = new List<Vector3>();
+            shovel.Dug += dug.Add;
+            var ops = Edits(world);
+
+            Aim(-20f);   // up into the open: the aim hits nothing within reach
+            Assert.False(Physics.Raycast(AimRay, 10f));
+            Click(Mouse.current.rightButton, 18);   // 0.3 s at 60 fps: an edit every 0.12 s
+
+            // The first lands 5 m out in the air, the second on what it built; the third would touch the body.
+            Assert.Equal(2, ops.Count);
+            Assert.All(ops, op => Assert.Equal(LandscapeDeformType.Fill, op.Type));
+            Assert.Equal(AimRay.GetPoint(5f), ops[0].Center);
+            Assert.Equal(1.5f, ops[0].Radius);
+            Assert.InRange(Vector3.Distance(AimRay.origin, ops[1].Center), 3f, 4f);
+            Assert.True(Physics.Raycast(AimRay, out var built, 10f));
+            Assert.True(built.distance < 2.5f);
+
+            Mouse.current.scroll.Set(new Vector2(0f, 120f));
+            TestWorld.Step(1);
+            Mouse.current.scroll.Set(new Vector2(0f, 120f));
+            TestWorld.Step(1);
+            Assert.Contains(GUI.FrameLabels, l => l.EndsWith("Brush radius: 2.0 m"));
+
+            Aim(25f);   // down at the ground ahead
+            Assert.True(Physics.Raycast(AimRay, out var ground, 10f));
+            Click(Mouse.current.leftButton);
+
+            Assert.Equal(3, ops.Count);
+            Assert.Equal(LandscapeDeformType.Carve, ops[2].Type);
+            Assert.Equal(ground.point, ops[2].Center);
+            Assert.Equal(2f, ops[2].Radius);
+            Assert.Equal(ops.Select(o => o.Center), dug);
+            Assert.True(Physics.Raycast(AimRay, out var hole, 10f));
+            Assert.True(hole.distance > ground.distance + 1f);
+        }
+
+        [Fact]
+        public void ShovelRefusesEditsAgainstItsBodyAndUnderItsFeet()
+        {
+            var world = TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            var shovel = player.AddComponent<LandscapeShovel>();
+            TestWorld.Set(shovel, "blockEditUnderSelf", false);
+            var ops = Edits(world);
+
+            Aim(50f);   // the ground 2 m ahead: within brush + clearance of the body
+            Assert.True(Physics.Raycast(AimRay, 10f));
+            Click(Mouse.current.leftButton);
+            Click(Mouse.current.rightButton);
+            Assert.Empty(ops);
+
+            // Hovering 5 m up, straight down: clear of the body, but under the feet.
+            player.transform.position += Vector3.up * 5f;
+            Aim(90f);
+            Click(Mouse.current.leftButton);
+            Assert.Single(ops);
+
+            TestWorld.Step(10);
+            TestWorld.Set(shovel, "blockEditUnderSelf", true);
+            Click(Mouse.current.leftButton);
+            Click(Mouse.current.rightButton);
+            Assert.Single(ops);
+        }
+
+        // ---------------------------------------------------------------- Light Bulb Thrower
+
+        [Fact]
+        public void QThrowsOneBulbPerCooldownWithVelocityAndSpin()
+        {
+            TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            var source = new GameObject("Light Bulb");
+            source.AddComponent<SphereCollider>().radius = 0.1f;
+            source.AddComponent<Rigidbody>();
+            source.AddComponent<Light>();
+            var prefab = PrefabUtility.SaveAsPrefabAsset(source, "Assets/Light Bulb.prefab");
+            Object.DestroyImmediate(source);
+            var thrower = player.AddComponent<LightBulbThrower>();
+            TestWorld.Set(thrower, "bulbPrefab", prefab);
+            Aim(-10f);
+
+            Click(Keyboard.current.qKey);
+            Click(Keyboard.current.qKey);   // 0.05 s later: inside the 0.35 s cooldown
+
+            var bulb = Assert.Single(Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None));
+            Assert.Equal(Eye.position + Eye.forward * 0.6f, bulb.transform.position);
+            Assert.Equal(Eye.forward * 8f + Vector3.up * 3f, bulb.linearVelocity);
+            Assert.Equal(6f, bulb.angularVelocity.magnitude, 3);
+            Assert.True(Physics.GetIgnoreCollision(bulb.GetComponent<Collider>(), player.GetComponent<CharacterController>()));
+
+            TestWorld.Step(20);
+            Click(Keyboard.current.qKey);
+            Assert.Equal(2, Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None).Length);
+        }
+
+        // ---------------------------------------------------------------- First-person controller
+
+        [Fact]
+        public void ControllerWalksSprintsTurnsJumpsAndCapturesTheCursor()
+        {
+            TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            player.AddComponent<SimpleFirstPersonController>();
+            TestWorld.Step(30);   // settles on the ground
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+            Assert.True(player.GetComponent<CharacterController>().isGrounded);
+
+            Vector3 start = player.transform.position;
+            Keyboard.current.wKey.Press();
+            TestWorld.Step(30);
+            Vector3 walked = player.transform.position - start;
+            Keyboard.current.leftShiftKey.Press();
+            TestWorld.Step(30);
+            Keyboard.current.wKey.Release();
+            Keyboard.current.leftShiftKey.Release();
+            Vector3 sprinted = player.transform.position - start - walked;
+            Assert.InRange(walked.z, 2.7f, 3.05f);        // 6 m/s for 0.5 s
+            Assert.InRange(sprinted.z, 4.6f, 5.15f);      // × 1.7
+            Assert.InRange(walked.x, -0.05f, 0.05f);
+
+            Mouse.current.delta.Set(new Vector2(900f, 2000f));   // × 2 × 0.05: 90° right, pitch clamped up
+            TestWorld.Step(1);
+            Assert.Equal(90f, player.transform.eulerAngles.y, 2);
+            Assert.Equal(-85f, Mathf.DeltaAngle(0f, Eye.localEulerAngles.x), 2);
+
+            TestWorld.Step(10);
+            float ground = player.transform.position.y, top = ground;
+            Click(Keyboard.current.spaceKey);
+            for (int i = 0; i < 40; i++) { TestWorld.Step(1); top = Mathf.Max(top, player.transform.position.y); }
+            Assert.InRange(top - ground, 1.15f, 1.45f);
+
+            Click(Keyboard.current.escapeKey);
+            Assert.Equal(CursorLockMode.None, Cursor.lockState);
+            Click(Mouse.current.leftButton);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        }
+
+        [Fact]
+        public void DoubleTapOfSpaceTogglesFlyingAndATripleTapOnlyOnce()
+        {
+            TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            var fps = player.AddComponent<SimpleFirstPersonController>();
+            TestWorld.Step(20);
+
+            Click(Keyboard.current.spaceKey);
+            Click(Keyboard.current.spaceKey);
+            Click(Keyboard.current.spaceKey);
+            Assert.True(fps.IsFlying);
+
+            float y = player.transform.position.y;
+            TestWorld.Step(60);   // no gravity in flight
+            Assert.Equal(y, player.transform.position.y, 3);
+            Keyboard.current.spaceKey.Press();
+            TestWorld.Step(30);
+            Keyboard.current.spaceKey.Release();
+            Assert.InRange(player.transform.position.y - y, 2.7f, 3.1f);
+
+            TestWorld.Step(30);
+            Click(Keyboard.current.spaceKey);
+            Click(Keyboard.current.spaceKey);
+            Assert.False(fps.IsFlying);
+            TestWorld.Step(60);
+            Assert.True(player.transform.position.y < y + 0.1f);
+        }
+
+        // Runs an action once in its Update: something that builds ground during the frame, after the controller moved.
+        sealed class Builder : MonoBehaviour
+        {
+            public System.Action act;
+            void Update() { act?.Invoke(); act = null; }
+        }
+
+        [Fact]
+        public void GroundBuiltIntoThePlayerLiftsItOnTopTheSameFrame()
+        {
+            var world = TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            player.AddComponent<SimpleFirstPersonController>();
+            var builder = new GameObject("Builder").AddComponent<Builder>();
+            TestWorld.Step(20);
+            Vector3 feet = player.transform.position + Vector3.down;
+
+            builder.act = () => world.Fill(feet, 1f);
+            TestWorld.Step(1);
+
+            // The terrain's top under the player (the ray from above passes the player's own capsule).
+            float top = Physics.RaycastAll(new Ray(feet + Vector3.up * 50f, Vector3.down), 100f)
+                .Where(h => h.collider is MeshCollider).Max(h => h.point.y);
+            Assert.True(top > feet.y + 1f);
+            Assert.InRange(player.transform.position.y - 1f - top, -0.2f, 0.3f);
+        }
+    }
+}
