@@ -62,6 +62,10 @@ namespace UltimateProceduralCaves.Tests
             // Nothing built before Play: nothing to bind, so Start builds.
             var world = TestWorld.Create();
             Assert.False(world.MeshGenerator.BindBakedVolume());
+            world.SaveLandscapeInEditor = false;   // chunks kept out of the scene file don't count as baked
+            world.GenerateLandscape();
+            Assert.False(world.MeshGenerator.BindBakedVolume());
+            world.SaveLandscapeInEditor = true;
 
             // Chunks kept in the scene before Play are bound; only the chunk the saved dig reaches is rebuilt.
             world.GenerateLandscape();
@@ -105,6 +109,30 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(0f, sun.intensity);
             world.enabled = false;
             Assert.Equal(1.3f, sun.intensity);
+        }
+
+        [Fact]
+        public void StartupDiagnosticsAreLoggedOnlyOnTheWebGlPlayer()
+        {
+            var logs = new List<LogType>();
+            Application.LogCallback listen = (message, trace, type) => { if (message.StartsWith("Ultimate Procedural Caves")) logs.Add(type); };
+            Application.logMessageReceived += listen;
+            try
+            {
+                TestWorld.Create();
+                TestWorld.Play();
+                Assert.Empty(logs);
+
+                Application.platform = RuntimePlatform.WebGLPlayer;
+                TestWorld.Create();
+                TestWorld.Play();
+                Assert.Equal(new[] { LogType.Error }, logs);
+            }
+            finally
+            {
+                Application.logMessageReceived -= listen;
+                Application.platform = RuntimePlatform.LinuxEditor;
+            }
         }
     }
 }
