@@ -250,5 +250,164 @@ namespace UltimateProceduralCaves.Tests
             Assert.True(top > feet.y + 1f);
             Assert.InRange(player.transform.position.y - 1f - top, -0.2f, 0.3f);
         }
+
+        // ---------------------------------------------------------------- Ore Shovel
+
+        // A built world with a cave network and ore (one "Iron Ore" resource), and an eye 2.5 m off
+        // the deposit with the most chunks, aimed at it, carrying an Ore Shovel linked to a Landscape Shovel.
+        static (OreModule ore, OreShovel shovel, OreDeposit aimed) OreWorld()
+        {
+            var world = TestWorld.Create();
+            var ore = world.gameObject.AddComponent<OreModule>();
+            var iron = ScriptableObject.CreateInstance<OreProfile>();
+            ore.oreProfiles.Add(iron);
+            ore.persistMinedOre = ore.refillOre = false;
+            ore.miningChunkSize = 0.1f;
+            world.GenerateLandscape();
+            ore.NetworkModule.GenerateNetwork();
+            ore.GenerateOre();
+            TestWorld.Play();
+            var aimed = ore.Deposits.OrderByDescending(d => d.chunksLeft).First();
+            var eye = new GameObject("Eye") { tag = "MainCamera" };
+            eye.AddComponent<Camera>();
+            eye.transform.position = aimed.position + aimed.normal * 2.5f;
+            eye.transform.rotation = Quaternion.LookRotation(-aimed.normal);
+            var dig = eye.AddComponent<LandscapeShovel>();
+            TestWorld.Set(dig, "digWithLeftMouse", false);
+            var shovel = eye.AddComponent<OreShovel>();
+            TestWorld.Set(shovel, "terrainShovel", dig);
+            return (ore, shovel, aimed);
+        }
+
+        static string[] Toasts => GUI.FrameLabels.Where(l => l.StartsWith("Collected")).Distinct().ToArray();
+
+        [Fact]
+        public void HoldingLeftMinesTheAimedDepositChunkByChunkAndDigsPlainRock()
+        {
+            var (ore, _, aimed) = OreWorld();
+            var mined = new List<OreDeposit>();
+            ore.ChunkMined += mined.Add;
+            var ops = Edits(ore.Landscape);
+
+            Click(Mouse.current.leftButton, 24);   // 0.4 s: a chunk every 0.18 s
+
+            Assert.Equal(3, mined.Count);
+            Assert.All(mined, d => Assert.Equal(aimed.position, d.position));
+            Assert.Equal(aimed.chunksLeft - 3, ore.Deposits.Single(d => d.position == aimed.position).chunksLeft);
+            Assert.Equal(new[] { "Collected x3 Iron Ore" }, Toasts);
+            Assert.Empty(ops);
+
+            // Plain rock: the surface seen from above, far from the cave's ore.
+            Assert.True(TestWorld.Down(-8f, -8f, out var ground));
+            Eye.position = ground.point + Vector3.up * 3f;
+            Eye.rotation = Quaternion.LookRotation(Vector3.down);
+            TestWorld.Step(12);
+            Click(Mouse.current.leftButton);
+            Assert.Equal(3, mined.Count);
+            var op = Assert.Single(ops);
+            Assert.Equal(LandscapeDeformType.Carve, op.Type);
+            Assert.True(Vector3.Distance(ground.point, op.Center) < 1e-3f);
+        }
+
+        [Fact]
+        public void PickupsWithinTheMergeWindowStackIntoOneToastAndFade()
+        {
+            OreWorld();
+            Click(Mouse.current.leftButton);
+            TestWorld.Step(18);
+            Click(Mouse.current.leftButton);   // 0.35 s after the first: merged
+            Assert.Equal(new[] { "Collected x2 Iron Ore" }, Toasts);
+
+            TestWorld.Step(90);                // 1.5 s: past the merge window, still held on screen
+            Click(Mouse.current.leftButton);
+            Assert.Equal(new[] { "Collected x2 Iron Ore", "Collected Iron Ore" }, Toasts);
+
+            TestWorld.Step(130);               // past hold + fade: gone
+            Assert.Empty(Toasts);
+        }
+
+        // ---------------------------------------------------------------- Cave Effects
+
+        // A built world whose every biome zone is one profile; an eye with a white headlamp carrying Cave Effects.
+        static (BiomeModule biomes, CaveEffects effects, Light lamp, BiomeProfile ember) EffectsWorld()
+        {
+            var world = TestWorld.Create();
+            world.gameObject.AddComponent<ChambersModule>();
+            var biomes = world.gameObject.AddComponent<BiomeModule>();
+            var ember = ScriptableObject.CreateInstance<BiomeProfile>();
+            ember.ambientColor = new Color(0.4f, 0.1f, 0f);
+            ember.fogColor = new Color(0.6f, 0.2f, 0.1f);
+            ember.fogDensity = 0.08f;
+            ember.lightColor = new Color(1f, 0.5f, 0.2f);
+            ember.lightIntensity = 2.5f;
+            biomes.biomeProfiles = new List<BiomeProfile> { ember };
+            biomes.generateSpeleothems = biomes.generateProps = false;
+            world.GenerateLandscape();
+            biomes.GenerateBiomes();
+
+            RenderSettings.ambientMode = UnityEngine.Rendering.AmbientMode.Skybox;
+            RenderSettings.ambientLight = new Color(0.3f, 0.3f, 0.3f);
+            RenderSettings.fog = false;
+            RenderSettings.fogColor = Color.gray;
+            RenderSettings.fogDensity = 0.01f;
+            var eye = new GameObject("Eye") { tag = "MainCamera" };
+            eye.AddComponent<Camera>();
+            var lamp = new GameObject("Headlamp").AddComponent<Light>();
+            lamp.transform.SetParent(eye.transform, false);
+            var effects = eye.AddComponent<CaveEffects>();
+            TestWorld.Set(effects, "headlamp", lamp);
+            effects.driveHeadlampIntensity = true;
+            return (biomes, effects, lamp, ember);
+        }
+
+        static void Near(Color expected, Color actual) =>
+            Assert.True(Mathf.Abs(expected.r - actual.r) + Mathf.Abs(expected.g - actual.g) + Mathf.Abs(expected.b - actual.b) < 0.003f, $"{expected} vs {actual}");
+
+        [Fact]
+        public void CaveEffectsBlendTheSceneTowardTheBiomeAndFTogglesTheHeadlamp()
+        {
+            var (biomes, effects, lamp, ember) = EffectsWorld();
+            TestWorld.Play();
+            Assert.False(biomes.applyAmbience);   // taken over
+
+            TestWorld.Step(180);   // 3 s at blend speed 3
+
+            Assert.Equal(UnityEngine.Rendering.AmbientMode.Flat, RenderSettings.ambientMode);
+            Near(ember.ambientColor + effects.caveLightColor * 0.15f, RenderSettings.ambientLight);
+            Assert.True(RenderSettings.fog);
+            Near(ember.fogColor, RenderSettings.fogColor);
+            Assert.Equal(0.08f * 0.35f, RenderSettings.fogDensity, 4);
+            Near(ember.lightColor, lamp.color);
+            Assert.Equal(2.5f, lamp.intensity, 2);
+
+            Click(Keyboard.current.fKey);
+            Assert.False(lamp.enabled);
+            Click(Keyboard.current.fKey);
+            Assert.True(lamp.enabled);
+        }
+
+        [Fact]
+        public void DisablingCaveEffectsRestoresTheLightingAndHandsTheAmbienceBack()
+        {
+            var (biomes, effects, lamp, _) = EffectsWorld();
+            TestWorld.Play(60);
+
+            effects.enabled = false;
+
+            Assert.Equal(UnityEngine.Rendering.AmbientMode.Skybox, RenderSettings.ambientMode);
+            Assert.Equal(new Color(0.3f, 0.3f, 0.3f), RenderSettings.ambientLight);
+            Assert.False(RenderSettings.fog);
+            Assert.Equal(Color.gray, RenderSettings.fogColor);
+            Assert.Equal(0.01f, RenderSettings.fogDensity);
+            Assert.Equal(Color.white, lamp.color);
+            Assert.Equal(1f, lamp.intensity);
+            Assert.True(biomes.applyAmbience);
+
+            // A module that had the ambience off keeps it off.
+            biomes.applyAmbience = false;
+            effects.enabled = true;
+            effects.enabled = false;
+            Assert.False(biomes.applyAmbience);
+        }
     }
 }
