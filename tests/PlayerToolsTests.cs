@@ -150,6 +150,25 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(2, Object.FindObjectsByType<Rigidbody>(FindObjectsSortMode.None).Length);
         }
 
+        [Fact]
+        public void ABulbPrefabWithoutARigidbodyLogsItsWarning()
+        {
+            TestWorld.Create();
+            TestWorld.Play();
+            var player = Player(-8f, -8f);
+            var source = new GameObject("Plain Bulb");
+            source.AddComponent<Light>();
+            var prefab = PrefabUtility.SaveAsPrefabAsset(source, "Assets/Plain Bulb.prefab");
+            Object.DestroyImmediate(source);
+            TestWorld.Set(player.AddComponent<LightBulbThrower>(), "bulbPrefab", prefab);
+            var warnings = new List<string>();
+            Application.LogCallback listen = (message, trace, type) => { if (type == LogType.Warning) warnings.Add(message); };
+            Application.logMessageReceived += listen;
+            try { Click(Keyboard.current.qKey); }
+            finally { Application.logMessageReceived -= listen; }
+            Assert.Contains(warnings, w => w.Contains("has no Rigidbody"));
+        }
+
         // ---------------------------------------------------------------- First-person controller
 
         [Fact]
