@@ -64,26 +64,26 @@ static class Program
         Set(player.gameObject.AddComponent<CaveEffects>(), "headlamp", headlamp);
 
         // ---- the modules' buttons
-        Try("Cave network", () =>
+        Print("Cave network", () =>
         {
             network.GenerateNetwork();
             return $"{network.Network.NodeCount} nodes, {network.Network.EdgeCount} edges, {chambers.Rooms.Count} rooms";
         });
-        Try("Biomes", () => { biomes.GenerateBiomes(); return $"{biomes.ZoneCount} zones"; });
-        Try("Speleothems", () => $"{biomes.SpeleothemOpCount} fill operations");
-        Try("Props", () => $"{biomes.PropCount} placed");
-        Try("Ore", () => { ore.GenerateOre(); return null; });                 // counted when mining
+        Print("Biomes", () => { biomes.GenerateBiomes(); return $"{biomes.ZoneCount} zones"; });
+        Print("Speleothems", () => $"{biomes.SpeleothemOpCount} fill operations");
+        Print("Props", () => $"{biomes.PropCount} placed");
+        Print("Ore", () => { ore.GenerateOre(); return null; });                 // counted when mining
 
         // ---- Play
         Time.captureDeltaTime = 1f / 30f;
-        Try("Play", () =>
+        Print("Play", () =>
         {
             EditorApplication.isPlaying = true;
             Frames(1);
             var chunks = world.GetComponentsInChildren<Chunk>();
             return $"{chunks.Length} chunks, {chunks.Sum(c => c.GetComponent<MeshFilter>().sharedMesh.triangles.Length / 3)} triangles";
         });
-        Try("Walk", () =>
+        Print("Walk", () =>
         {
             Vector3 start = chambers.Rooms.Count > 0
                 ? chambers.Rooms.OrderByDescending(r => r.center.y).First().center   // the shallowest room
@@ -95,14 +95,14 @@ static class Program
             Hold(Keyboard.current.wKey, 30);
             return $"W held 1 s, from {from.ToString("F1")} to {player.position.ToString("F1")}";
         });
-        Try("Dig and build", () =>
+        Print("Dig and build", () =>
         {
             Aim(LookAround(15f).First(h => h.distance > 3.5f && h.distance < 9f).point);   // rock within reach, clear of the body
             Hold(Mouse.current.leftButton, 15);                           // the Ore Shovel digs plain rock through the Landscape Shovel
             Hold(Mouse.current.rightButton, 8);
             return null;                                                  // counted with the save
         });
-        Try("Mining", () =>
+        Print("Mining", () =>
         {
             int before = ore.DepositCount;
             if (!ore.TryGetNearest(player.position, out var target)) return "no deposit";
@@ -123,19 +123,19 @@ static class Program
             Frames(1);
             return $"{before} deposits; the nearest ({target.tag}) mined out, {ore.DepositCount} left; toasts: {string.Join(" | ", toasts)}";
         });
-        Try("Bulb", () =>
+        Print("Bulb", () =>
         {
             Tap(Keyboard.current.qKey);
             var bulb = Object.FindObjectsByType<Rigidbody>().FirstOrDefault();
             return bulb != null ? $"thrown with velocity {bulb.linearVelocity.ToString("F1")} m/s" : "none thrown";
         });
-        Try("Headlamp", () =>
+        Print("Headlamp", () =>
         {
             bool was = headlamp.enabled;
             Tap(Keyboard.current.fKey);
             return $"{(was ? "on" : "off")} -> F -> {(headlamp.enabled ? "on" : "off")}";
         });
-        Try("Culling", () =>
+        Print("Culling", () =>
         {
             int Drawn() => world.GetComponentsInChildren<Chunk>().Count(c => c.GetComponent<MeshRenderer>().enabled);
             int ahead = Drawn();
@@ -143,7 +143,7 @@ static class Program
             Frames(3);
             return $"{ahead} chunks drawn, {Drawn()} after turning around";
         });
-        Try("Digging", () =>
+        Print("Digging", () =>
         {
             string dug = Edits(world.Deformer.Operations);
             EditorApplication.isPlaying = false;                          // leaving Play flushes the save
@@ -153,11 +153,10 @@ static class Program
 
     // ---- helpers: the inspector, placeholders, frames and input
 
-    static void Try(string what, Func<string> step)
+    /// <summary>Runs one step and prints its line, if it has one.</summary>
+    static void Print(string what, Func<string> step)
     {
-        string line;
-        try { line = step(); }
-        catch (Exception e) { line = $"not available ({e.GetType().Name}: {e.Message})"; }
+        string line = step();
         if (line != null) Console.WriteLine($"{what}: {line}");
     }
 
