@@ -6,13 +6,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
         LinuxEditor = 16,
         WebGLPlayer = 17,
     }
@@ -30,9 +23,6 @@ namespace UnityEngine
         internal static bool IsPlayingState;
 
         public static bool isPlaying => IsPlayingState;
-
-        public static bool isEditor =>
-            platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
 
         // Stand-in's own: settable by a host (the engine's is read-only). Default: the Linux editor.
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxEditor;
@@ -55,14 +45,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            fullScreen = fullscreen;
-        }
     }
 
     public static class SystemInfo

@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using UnityEngine.Serialization;
 
 namespace UnityEngine
 {
@@ -64,13 +63,6 @@ namespace UnityEngine
             object target = CreateInstance(type);
             ReadObject(ParseRoot(json), target, type, 0);
             return target;
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            if (string.IsNullOrEmpty(json)) return;
-            ReadObject(ParseRoot(json), objectToOverwrite, objectToOverwrite.GetType(), 0);
         }
 
         private static JsonObject ParseRoot(string json)
@@ -217,8 +209,6 @@ namespace UnityEngine
         private static bool TryGetField(JsonObject jo, FieldInfo f, out JsonNode node)
         {
             if (jo.TryGetPropertyValue(f.Name, out node)) return true;
-            foreach (FormerlySerializedAsAttribute old in f.GetCustomAttributes<FormerlySerializedAsAttribute>(false))
-                if (jo.TryGetPropertyValue(old.oldName, out node)) return true;
             return false;
         }
 

@@ -19,12 +19,9 @@ namespace UnityEditor
     public abstract class PropertyDrawer
     {
         internal PropertyAttribute m_Attribute;
-        internal FieldInfo m_FieldInfo;
 
         /// <summary>The PropertyAttribute this drawer is for (null for a drawer of a type).</summary>
         public PropertyAttribute attribute => m_Attribute;
-        /// <summary>The field being drawn.</summary>
-        public FieldInfo fieldInfo => m_FieldInfo;
 
         public virtual void OnGUI(Rect position, SerializedProperty property, GUIContent label) { }
         public virtual float GetPropertyHeight(SerializedProperty property, GUIContent label) => EditorGUIUtility.singleLineHeight;
@@ -32,7 +29,7 @@ namespace UnityEditor
         /// <summary>
         /// Stand-in's own, as the inspector picks drawers: the drawer declared with
         /// [CustomPropertyDrawer] for one of the property's field attributes, else for its field
-        /// type; attribute and fieldInfo filled in. Null when none applies.
+        /// type; attribute filled in. Null when none applies.
         /// </summary>
         public static PropertyDrawer GetDrawer(SerializedProperty property)
         {
@@ -55,7 +52,6 @@ namespace UnityEditor
         {
             var d = (PropertyDrawer)Activator.CreateInstance(drawer, true);
             d.m_Attribute = attr;
-            d.m_FieldInfo = field;
             return d;
         }
     }
@@ -63,7 +59,6 @@ namespace UnityEditor
     public static class EditorGUIUtility
     {
         public static float singleLineHeight => 18f;
-        public static float standardVerticalSpacing => 2f;
     }
 
     /// <summary>Draws nothing; PropertyField records what would be drawn (see DrawnProperties).</summary>
@@ -72,8 +67,6 @@ namespace UnityEditor
         /// <summary>Stand-in's own: the property paths PropertyField drew, in order (a host clears it).</summary>
         public static readonly List<string> DrawnProperties = new List<string>();
 
-        public static bool PropertyField(Rect position, SerializedProperty property, bool includeChildren = false)
-            => PropertyField(position, property, null, includeChildren);
         /// <summary>Returns true when the property has children, is expanded and includeChildren is false, as the editor does.</summary>
         public static bool PropertyField(Rect position, SerializedProperty property, GUIContent label, bool includeChildren = false)
         {
@@ -84,7 +77,5 @@ namespace UnityEditor
         /// <summary>One line for plain fields (also for a collapsed struct, list or class).</summary>
         public static float GetPropertyHeight(SerializedProperty property, GUIContent label = null, bool includeChildren = true)
             => EditorGUIUtility.singleLineHeight;
-        public static float GetPropertyHeight(SerializedProperty property, bool includeChildren) => EditorGUIUtility.singleLineHeight;
-        public static float GetPropertyHeight(SerializedPropertyType type, GUIContent label) => EditorGUIUtility.singleLineHeight;
     }
 }

@@ -3,14 +3,11 @@ namespace UnityEngine
 {
     public class GUIContent
     {
-        public static GUIContent none => new GUIContent("");
         public string text;
         public string tooltip;
 
-        public GUIContent() : this("", "") { }
         public GUIContent(string text) : this(text, "") { }
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(GUIContent src) : this(src.text, src.tooltip) { }
 
         public override string ToString() => text;
     }

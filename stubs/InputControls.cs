@@ -12,8 +12,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed => m_FrameDown;
         public bool wasPressedThisFrame => m_PressedThisFrame;
-        public bool wasReleasedThisFrame => m_ReleasedThisFrame;
-        public float ReadValue() => m_FrameDown ? 1f : 0f;
 
         /// <summary>Stand-in's own: the host holds the button down (seen from the next frame on).</summary>
         public void Press() { if (!m_Down) { m_Down = true; m_Presses++; } }

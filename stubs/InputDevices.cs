@@ -7,14 +7,10 @@ namespace UnityEngine.InputSystem
 {
     public enum Key
     {
-        None = 0, Space = 1, Enter = 2, Tab = 3, Backquote = 4, Quote = 5, Semicolon = 6, Comma = 7, Period = 8,
-        Slash = 9, Backslash = 10, LeftBracket = 11, RightBracket = 12, Minus = 13, Equals = 14,
-        A = 15, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1 = 41, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift = 51, RightShift = 52, LeftAlt = 53, RightAlt = 54, LeftCtrl = 55, RightCtrl = 56,
-        LeftMeta = 57, RightMeta = 58, ContextMenu = 59, Escape = 60,
-        LeftArrow = 61, RightArrow = 62, UpArrow = 63, DownArrow = 64, Backspace = 65,
-        PageDown = 66, PageUp = 67, Home = 68, End = 69, Insert = 70, Delete = 71,
+        None = 0, Space = 1,
+        A = 15, D = 18, F = 20, Q = 31, S = 33, W = 37,
+        LeftShift = 51, LeftCtrl = 55, RightCtrl = 56,
+        Escape = 60,
     }
 
     /// <summary>The mouse; always present. The host drives it through the controls' Press/Release/Set.</summary>
@@ -47,7 +43,6 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => m_Keys[key];
         public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl leftCtrlKey => this[Key.LeftCtrl];
@@ -73,7 +68,7 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine
 {
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     public static class Cursor
     {

@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0f ? 0f : value; }
         /// <summary>The frame time of every EditorApplication.Step() (the host sets it; default 1/60 s).</summary>
         public static float captureDeltaTime { get; set; } = 1f / 60f;
 

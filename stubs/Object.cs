@@ -8,8 +8,8 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+        None = 0, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
+        DontSaveInBuild = 16, DontSave = 52, HideAndDontSave = 61
     }
 
     public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
@@ -24,8 +24,6 @@ namespace UnityEngine
         public override bool Equals(object obj) => obj is EntityId e && Equals(e);
         public override int GetHashCode() => m_Id;
         public override string ToString() => m_Id.ToString();
-        public static bool operator ==(EntityId a, EntityId b) => a.m_Id == b.m_Id;
-        public static bool operator !=(EntityId a, EntityId b) => a.m_Id != b.m_Id;
     }
 
     public class Object
@@ -57,7 +55,6 @@ namespace UnityEngine
             return xn || yn ? xn && yn : ReferenceEquals(x, y);
         }
         public static bool operator !=(Object x, Object y) => !(x == y);
-        public static implicit operator bool(Object exists) => !IsNull(exists);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => m_InstanceID;
 
@@ -75,18 +72,10 @@ namespace UnityEngine
         }
 
         // ---- instantiation (deep copy, see ObjectClone.cs)
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-            => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
             => Cloner.Instantiate(original, null, true, position, rotation);
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
             => Cloner.Instantiate(original, parent, true, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-            => (T)Instantiate((Object)original, parent, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Instantiate((Object)original, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -95,12 +84,8 @@ namespace UnityEngine
         // ---- finding: GameObjects and components of the scene only (never prefab assets or destroyed objects)
         public static T[] FindObjectsByType<T>() where T : Object => Find<T>(false, FindObjectsSortMode.None).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Find<T>(false, sortMode).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
-            => Find<T>(findObjectsInactive == FindObjectsInactive.Include, sortMode).ToArray();
         public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive = FindObjectsInactive.Exclude) where T : Object
             => Find<T>(findObjectsInactive == FindObjectsInactive.Include, FindObjectsSortMode.None).FirstOrDefault();
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive = FindObjectsInactive.Exclude) where T : Object
-            => Find<T>(findObjectsInactive == FindObjectsInactive.Include, FindObjectsSortMode.InstanceID).FirstOrDefault();
 
         static List<T> Find<T>(bool includeInactive, FindObjectsSortMode sortMode) where T : Object
         {

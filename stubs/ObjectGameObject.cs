@@ -15,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] string m_Tag = "Untagged";
         [NonSerialized] int m_Layer;
 
-        public GameObject() : this("GameObject") { }
         public GameObject(string name) : this(name, true) { }
         public GameObject(string name, params Type[] components) : this(name, true)
         {
@@ -30,7 +29,6 @@ namespace UnityEngine
             Life.Register(this);
         }
 
-        public GameObject gameObject => this;
         public Transform transform => (Transform)m_Components[0];
         public int layer { get => m_Layer; set => m_Layer = value; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
@@ -38,7 +36,6 @@ namespace UnityEngine
         public Scene scene => m_InScene ? SceneManager.GetActiveScene() : default;
 
         // ---- activation
-        public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy
         {
             get
@@ -48,15 +45,6 @@ namespace UnityEngine
                 return p == null || p.gameObject.activeInHierarchy;
             }
         }
-        public void SetActive(bool value)
-        {
-            if (m_ActiveSelf == value) return;
-            m_ActiveSelf = value;
-            Life.SyncHierarchy(this);
-        }
-
-        /// <summary>First active scene GameObject of that name (paths "a/b" not supported).</summary>
-        public static GameObject Find(string name) => Life.SceneObjects().FirstOrDefault(g => g.m_Name == name && g.activeInHierarchy);
 
         // ---- components
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -83,7 +71,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (var t in new[] { req.m_Type0 })
                     if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
 
             var comp = (Component)Activator.CreateInstance(componentType, true);
@@ -104,10 +92,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t) return t; return default; }
         public Component GetComponent(Type type) => m_Components.FirstOrDefault(type.IsInstanceOfType);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
-        public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(m_Components.OfType<T>()); }
-        public Component[] GetComponents(Type type) => m_Components.Where(type.IsInstanceOfType).ToArray();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
@@ -115,11 +99,6 @@ namespace UnityEngine
             var found = new List<T>();
             Collect(this, includeInactive, found);
             return found.ToArray();
-        }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            Collect(this, includeInactive, results);
         }
         static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
         {
@@ -136,13 +115,6 @@ namespace UnityEngine
                     if (c != null) return c;
                 }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            for (var t = transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.gameObject.activeInHierarchy) found.AddRange(t.gameObject.m_Components.OfType<T>());
-            return found.ToArray();
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine API (not the engine): the one scene (Scene, SceneManager) that holds every GameObject except prefab assets.
-using System.Linq;
 
 namespace UnityEngine.SceneManagement
 {
@@ -8,12 +7,8 @@ namespace UnityEngine.SceneManagement
         int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
 
-        public int handle => m_Handle;
         public string name => m_Handle != 0 ? SceneManager.ActiveSceneName : null;
-        public bool isLoaded => m_Handle != 0;
         public bool IsValid() => m_Handle != 0;
-        public GameObject[] GetRootGameObjects()
-            => m_Handle == 0 ? new GameObject[0] : Life.SceneObjects().Where(g => g.transform.parent == null).ToArray();
 
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;

@@ -16,29 +16,16 @@ namespace UnityEngine
         Vector3 m_Center;
         float m_Radius = 0.5f;
         float m_Height = 2f;
-        float m_SkinWidth = 0.08f;
-        float m_StepOffset = 0.3f;
         float m_SlopeLimit = 45f;
         float m_MinMoveDistance = 0.001f;
-        bool m_DetectCollisions = true;
 
         [NonSerialized] bool m_IsGrounded;
-        [NonSerialized] Vector3 m_Velocity;
-        [NonSerialized] CollisionFlags m_Flags;
 
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        public float skinWidth { get => m_SkinWidth; set => m_SkinWidth = value; }
-        public float stepOffset { get => m_StepOffset; set => m_StepOffset = value; }
-        public float slopeLimit { get => m_SlopeLimit; set => m_SlopeLimit = value; }
-        public float minMoveDistance { get => m_MinMoveDistance; set => m_MinMoveDistance = value; }
-        public bool detectCollisions { get => m_DetectCollisions; set => m_DetectCollisions = value; }
         /// <summary>Whether the last Move touched ground below.</summary>
         public bool isGrounded => m_IsGrounded;
-        /// <summary>The last Move's displacement over Time.deltaTime.</summary>
-        public Vector3 velocity => m_Velocity;
-        public CollisionFlags collisionFlags => m_Flags;
 
         internal void WorldCapsule(out Vector3 a, out Vector3 b, out float r) => WorldCapsuleAt(transform.position, out a, out b, out r);
 
@@ -81,10 +68,7 @@ namespace UnityEngine
                 pos = Sweep(pos, new Vector3(0f, motion.y, 0f), obstacles, ref flags);
                 transform.position = pos;
             }
-            m_Flags = flags;
             m_IsGrounded = (flags & CollisionFlags.Below) != 0;
-            float dt = Time.deltaTime;
-            m_Velocity = dt > 0f ? (transform.position - start) / dt : Vector3.zero;
             return flags;
         }
 

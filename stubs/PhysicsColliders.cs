@@ -18,25 +18,8 @@ namespace UnityEngine
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
-        public Rigidbody attachedRigidbody => m_GameObject != null ? GetComponentInParent<Rigidbody>() : null;
         /// <summary>World-space bounding box.</summary>
         public abstract Bounds bounds { get; }
-
-        /// <summary>Casts a ray against this collider only (layers and triggers do not matter here).</summary>
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            Vector3 dir = ray.direction.normalized;
-            if (dir == Vector3.zero || !RaycastWorld(ray.origin, dir, maxDistance, out hitInfo)) return false;
-            hitInfo.collider = this;
-            if (!(this is MeshCollider)) hitInfo.triangleIndex = -1;
-            return true;
-        }
-
-        /// <summary>The point on the collider nearest to position (position itself when inside; convex colliders only, as in the engine).</summary>
-        public Vector3 ClosestPoint(Vector3 position) => ClosestPointConvex(position);
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         // ---- what each shape provides to Physics
         /// <summary>Ray with unit direction; fills point, normal, distance (and triangle data). Convex shapes miss from inside.</summary>
@@ -259,7 +242,6 @@ namespace UnityEngine
     {
         Mesh m_SharedMesh;
         bool m_MeshAssigned;
-        bool m_Convex;
 
         [NonSerialized] TriangleTree m_Tree;
         [NonSerialized] Mesh m_TreeMesh;
@@ -281,7 +263,6 @@ namespace UnityEngine
             }
             set { m_SharedMesh = value; m_MeshAssigned = true; m_Tree = null; }
         }
-        public bool convex { get => m_Convex; set => m_Convex = value; }
 
         internal TriangleTree Tree
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum CollisionFlags
     {
         None = 0, Sides = 1, Above = 2, Below = 4,
-        CollidedSides = 1, CollidedAbove = 2, CollidedBelow = 4
     }
 
     public struct RaycastHit
@@ -22,26 +21,15 @@ namespace UnityEngine
         /// <summary>The triangle hit on a MeshCollider, else -1.</summary>
         public int triangleIndex { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     /// <summary>Stores its velocities; there is no simulation.</summary>
     public class Rigidbody : Component
     {
         Vector3 m_Velocity, m_AngularVelocity;
-        float m_Mass = 1f;
-        bool m_UseGravity = true, m_IsKinematic;
 
         public Vector3 linearVelocity { get => m_Velocity; set => m_Velocity = value; }
-        /// <summary>The same value as <see cref="linearVelocity"/> (its older name).</summary>
-        public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
         public Vector3 angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
-        public float mass { get => m_Mass; set => m_Mass = value; }
-        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
-        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
     }
 
     /// <summary>Queries against the enabled colliders of the scene's active objects, read live each call.</summary>
@@ -51,10 +39,8 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         public const int AllLayers = ~0;
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
         public static bool queriesHitBackfaces { get; set; } = false;
-        public static bool autoSyncTransforms { get; set; } = false;
 
         static readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
 
@@ -106,23 +92,11 @@ namespace UnityEngine
             for (int i = 0; i < n; i++) results[i] = hits[i];
             return n;
         }
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastNonAlloc(ray.origin, ray.direction, results, maxDistance, layerMask, queryTriggerInteraction);
 
         // ---- Overlap
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(point0, point1, radius, layerMask, queryTriggerInteraction).ToArray();
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results,
             int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(Overlap(point0, point1, radius, layerMask, queryTriggerInteraction), results);
-        public static Collider[] OverlapSphere(Vector3 position, float radius,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(position, position, radius, layerMask, queryTriggerInteraction).ToArray();
-        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Fill(Overlap(position, position, radius, layerMask, queryTriggerInteraction), results);
 
         // ---- internals
         /// <summary>The enabled colliders of active objects that the mask and trigger rule let through.</summary>
