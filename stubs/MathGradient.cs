@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum GradientMode { Blend = 0, Fixed = 1, PerceptualBlend = 2 }
+    public enum GradientMode { Blend = 0, Fixed = 1 }
 
     [Serializable]
     public struct GradientColorKey
@@ -35,14 +35,6 @@ namespace UnityEngine
             get => (GradientColorKey[])m_ColorKeys.Clone();
             set => m_ColorKeys = SortedColor(value);
         }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-            set => m_AlphaKeys = SortedAlpha(value);
-        }
-
-        public GradientMode mode { get => m_Mode; set => m_Mode = value; }
 
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {

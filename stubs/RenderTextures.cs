@@ -6,13 +6,13 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
-        RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, RG16 = 62, R8 = 63
+        Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5,
+        BGRA32 = 14, R8 = 63
     }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, DefaultHDR = 9 }
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureReadWrite { Default = 0, sRGB = 2 }
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
     /// <summary>Pixels are kept per array element and mip level, bottom row first.</summary>
     public abstract class Texture : Object
@@ -28,7 +28,6 @@ namespace UnityEngine
         public FilterMode filterMode { get => m_FilterMode; set => m_FilterMode = value; }
         public int anisoLevel { get => m_AnisoLevel; set => m_AnisoLevel = value; }
         public virtual int mipmapCount => 1;
-        public virtual bool isReadable => true;
 
         internal void SetSize(int w, int h) { m_Width = w; m_Height = h; }
         internal static int MipCount(int w, int h) => (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(w, h)), 2)) + 1;
@@ -123,13 +122,10 @@ namespace UnityEngine
             m_Levels = NewLevels(Math.Max(1, width), Math.Max(1, height), mipChain, Store(textureFormat, new Color(0f, 0f, 0f, 0f)));
         }
 
-        public TextureFormat format => m_Format;
         public override int mipmapCount => m_Levels.Length;
 
-        static Texture2D s_White, s_Black, s_Gray;
+        static Texture2D s_White;
         public static Texture2D whiteTexture => s_White ??= Solid("UnityWhite", Color.white);
-        public static Texture2D blackTexture => s_Black ??= Solid("UnityBlack", new Color(0f, 0f, 0f, 1f));
-        public static Texture2D grayTexture => s_Gray ??= Solid("UnityGrey", new Color(0.5f, 0.5f, 0.5f, 1f));
         static Texture2D Solid(string name, Color c)
         {
             var t = new Texture2D(4, 4, TextureFormat.RGBA32, false) { name = name };
@@ -139,22 +135,12 @@ namespace UnityEngine
 
         internal override Color[] Level(int element, int mip) => element == 0 && mip >= 0 && mip < m_Levels.Length ? m_Levels[mip] : null;
 
-        public bool Reinitialize(int width, int height) => Reinitialize(width, height, m_Format, m_Levels.Length > 1);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            m_Format = format;
-            m_Levels = NewLevels(Math.Max(1, width), Math.Max(1, height), hasMipMap, Store(format, new Color(0f, 0f, 0f, 0f)));
-            return true;
-        }
-
         public void SetPixel(int x, int y, Color color, int mipLevel = 0)
         {
             int w = MipWidth(mipLevel), h = MipHeight(mipLevel);
             if (x < 0 || y < 0 || x >= w || y >= h) return;
             m_Levels[mipLevel][y * w + x] = Store(m_Format, color);
         }
-        public Color GetPixel(int x, int y, int mipLevel = 0) => Texel(m_Levels[mipLevel], mipLevel, x, y);
-        public Color GetPixelBilinear(float u, float v, int mipLevel = 0) => Sample(0, mipLevel, u, v);
 
         public void SetPixels(Color[] colors, int miplevel = 0) => SetPixels(0, 0, MipWidth(miplevel), MipHeight(miplevel), colors, miplevel);
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel = 0)
@@ -166,18 +152,6 @@ namespace UnityEngine
                 for (int i = 0; i < blockWidth; i++)
                     m_Levels[miplevel][(y + j) * w + x + i] = Store(m_Format, colors[j * blockWidth + i]);
         }
-        public Color[] GetPixels(int miplevel = 0) => (Color[])m_Levels[miplevel].Clone();
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel = 0)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            int w = MipWidth(miplevel);
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = m_Levels[miplevel][(y + j) * w + x + i];
-            return result;
-        }
-        public void SetPixels32(Color32[] colors, int miplevel = 0) => SetPixels(Array.ConvertAll(colors, c => (Color)c), miplevel);
-        public Color32[] GetPixels32(int miplevel = 0) => Array.ConvertAll(m_Levels[miplevel], c => (Color32)c);
 
         /// <summary>Rebuilds the mip levels from level 0 when asked.</summary>
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
@@ -208,7 +182,6 @@ namespace UnityEngine
         readonly TextureFormat m_Format;
         readonly Color[][][] m_Slices; // [element][mip]
 
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain) : this(width, height, depth, textureFormat, mipChain, false) { }
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             m_Format = textureFormat;
@@ -218,34 +191,19 @@ namespace UnityEngine
         }
 
         public int depth { get; }
-        public TextureFormat format => m_Format;
         public override int mipmapCount => m_Slices.Length > 0 ? m_Slices[0].Length : 1;
 
         internal override Color[] Level(int element, int mip)
             => element >= 0 && element < depth && mip >= 0 && mip < m_Slices[element].Length ? m_Slices[element][mip] : null;
 
-        public void SetPixels(Color[] colors, int arrayElement, int miplevel = 0)
-        {
-            Color[] dst = m_Slices[arrayElement][miplevel];
-            if (colors == null || colors.Length < dst.Length) throw new ArgumentException("Texture2DArray.SetPixels: array size is smaller than the mip level.");
-            for (int i = 0; i < dst.Length; i++) dst[i] = Store(m_Format, colors[i]);
-        }
         public Color[] GetPixels(int arrayElement, int miplevel = 0) => (Color[])m_Slices[arrayElement][miplevel].Clone();
-
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
-        {
-            if (updateMipmaps) foreach (Color[][] levels in m_Slices) BuildMips(levels);
-        }
     }
 
     /// <summary>A render target that holds one level of pixels.</summary>
     public class RenderTexture : Texture
     {
         Color[] m_Pixels;
-        bool m_Created;
 
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default) { }
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth, format, RenderTextureReadWrite.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
         {
             SetSize(Math.Max(1, width), Math.Max(1, height));
@@ -256,10 +214,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-
-        public bool Create() { Pixels(); m_Created = true; return true; }
-        public void Release() { m_Pixels = null; m_Created = false; }
-        public bool IsCreated() => m_Created;
 
         internal Color[] Pixels()
         {
@@ -305,10 +259,7 @@ namespace UnityEngine
                     dst[y * w + x] = source.Sample(0, 0, (x + 0.5f) / w, (y + 0.5f) / h);
             RenderTexture.active = dest;
         }
-        public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) => Blit(source, dest);
 
-        /// <summary>Copies every mip level the two textures share.</summary>
-        public static void CopyTexture(Texture src, Texture dst) => CopyTexture(src, 0, dst, 0);
         public static void CopyTexture(Texture src, int srcElement, Texture dst, int dstElement)
         {
             int mips = Math.Min(src.mipmapCount, dst.mipmapCount);
