@@ -147,7 +147,13 @@ static class Program
         {
             string dug = Edits(world.Deformer.Operations);
             EditorApplication.isPlaying = false;                          // leaving Play flushes the save
-            return $"{dug} in Play, {(LandscapeDestructionStore.TryLoad(world.SaveId, out var saved) ? Edits(saved) : "nothing")} in the save file";
+            string saved = LandscapeDestructionStore.TryLoad(world.SaveId, out var ops) ? Edits(ops) : "nothing";
+            world.Deformer.ClearOperations();                             // what a scene reload would drop
+            EditorApplication.isPlaying = true;
+            Frames(1);                                                    // Start restores the save
+            string restored = Edits(world.Deformer.Operations);
+            EditorApplication.isPlaying = false;
+            return $"{dug} in Play, {saved} in the save file, {restored} after a second Play";
         });
     }
 
