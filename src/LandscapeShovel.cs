@@ -186,7 +186,7 @@ namespace UltimateProceduralCaves
                     // at the surface hit or at the open-air distance, in the warning colour.
                     _brushPoint = Physics.Raycast(ray, out var air, reach, digMask, QueryTriggerInteraction.Ignore)
                         ? air.point
-                        : ray.origin + ray.direction * Mathf.Clamp(airBuildDistance, MinEditDistance, reach);
+                        : ray.origin + ray.direction * Mathf.Clamp(airBuildDistance, MinAirDistance, reach);
                     _brushBlocked = true; // drawn in the warning colour: no edit possible here
                 }
                 _hasBrushPoint = true;
@@ -244,7 +244,7 @@ namespace UltimateProceduralCaves
             else if (build && buildInAir)
             {
                 // Nothing ahead within reach: build (raise ground) at a point out in the air, reach away.
-                float dist = Mathf.Clamp(airBuildDistance, MinEditDistance, reach);
+                float dist = Mathf.Clamp(airBuildDistance, MinAirDistance, reach);
                 point = ray.origin + ray.direction * dist;
                 // hit stays default; callers that need TryDig's out-hit should know the point is open air.
             }
@@ -260,6 +260,10 @@ namespace UltimateProceduralCaves
         // Shortest distance from any allowed edit point to the player's body; keeps edits
         // from reshaping ground the player is standing in / has just built.
         private float MinEditDistance => radius + selfClearance;
+
+        // Nearest open-air build point from the eye: the guard measures from the body's skin,
+        // so the body's radius is added to keep a pushed-out point clear of it.
+        private float MinAirDistance => MinEditDistance + (SelfBody != null ? SelfBody.radius : 0f);
 
         // The CharacterController on the player this shovel belongs to. Cached once so
         // IsPointClearOfSelf doesn't run a GetComponent on the player every dig/build, and

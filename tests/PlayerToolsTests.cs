@@ -87,6 +87,17 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(ops.Select(o => o.Center), dug);
             Assert.True(Physics.Raycast(AimRay, out var hole, 10f));
             Assert.True(hole.distance > ground.distance + 1f);
+
+            // A 5 m brush at open air: pushed out past brush, clearance and the body's radius, so it is built.
+            shovel.Radius = 5f;
+            player.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            Aim(-20f);
+            Assert.False(Physics.Raycast(AimRay, 10f));
+            TestWorld.Step(10);
+            Click(Mouse.current.rightButton);
+            Assert.Equal(4, ops.Count);
+            Assert.Equal(LandscapeDeformType.Fill, ops[3].Type);
+            Assert.Equal(AimRay.GetPoint(6f), ops[3].Center);
         }
 
         [Fact]
