@@ -85,15 +85,18 @@ namespace UltimateProceduralCaves
 
             var chambers = GetComponent<ChambersModule>();
             var surface = GetComponent<DensityGenerator>();
-            // A wall a tunnel's radius plus a metre thick stays between the network and the world's sides
-            // and floor, so the carving never breaks out of the mesh; under the surface the roof is as
-            // thick as the widest carve plus a metre, so chambers keep theirs too.
-            float wall = tunnelRadius.y + 1f;
+            // Walls as thick as the widest round tunnel's or a room's carving reaches (soft rim and wall noise
+            // included), plus a metre, stay between the network and the world's sides and floor, so the
+            // carving never breaks out of the mesh; under
+            // the surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
+            float tunnel = TunnelProfile.CarveSphere(default, tunnelRadius.y, wallNoise).Reach;
+            Vector2 room = chambers != null ? ChambersModule.Reach(chamberRadius.y, wallNoise) : Vector2.zero;
+            float side = Mathf.Max(tunnel, room.x) + 1f, floor = Mathf.Max(tunnel, room.y) + 1f;
             var p = new CaveNetworkParams
             {
-                minXZ = minXZ + Vector2.one * wall,
-                maxXZ = maxXZ - Vector2.one * wall,
-                floorY = topY - height + wall,
+                minXZ = minXZ + Vector2.one * side,
+                maxXZ = maxXZ - Vector2.one * side,
+                floorY = topY - height + floor,
                 fallbackTopY = topY,
                 topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y) + 1f,
                 surfaceY = surface != null ? surface.SurfaceHeight : (Func<float, float, float>)null,

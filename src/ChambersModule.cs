@@ -49,6 +49,14 @@ namespace UltimateProceduralCaves
             }
         }
 
+        /// <summary>
+        /// How far the carving of a room of radius <paramref name="radius"/> reaches from its centre, soft rims and
+        /// wall noise included: x sideways (a Hall's end spheres), y down (a Pit's shaft).
+        /// </summary>
+        internal static Vector2 Reach(float radius, float wallNoise)
+            => new Vector2(1.4f * radius + TunnelProfile.CarveSphere(default, 0.75f * radius, wallNoise).Reach,
+                2.4f * radius + TunnelProfile.CarveSphere(default, 0.55f * radius, wallNoise).Reach);
+
         static ChamberCategory Categorize(in CaveRoom room, bool deepest, System.Random rng)
         {
             switch (room.shape)

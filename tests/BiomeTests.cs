@@ -13,6 +13,7 @@ namespace UltimateProceduralCaves.Tests
         {
             var world = TestWorld.Create();
             world.gameObject.AddComponent<ChambersModule>();
+            world.GetComponent<CaveNetworkModule>().chamberRadius = new Vector2(2f, 2.5f);   // rooms that fit the small world
             var biomes = world.gameObject.AddComponent<BiomeModule>();
             biomes.generateSpeleothems = biomes.generateProps = false;
             world.GenerateLandscape();

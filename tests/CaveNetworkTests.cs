@@ -159,6 +159,30 @@ namespace UltimateProceduralCaves.Tests
             }
         }
 
+        [Fact]
+        public void NoTunnelOrRoomCarvingReachesTheWorldsFloorOrSides()
+        {
+            foreach (var (seed, coverage, chance, maxNodes) in new[] { (2024, 0.8f, 0.35f, 30), (555, 0.45f, 0.6f, 18) })
+            {
+                var world = TestWorld.Create();   // 3×3×3 chunks of 14 m: x, y and z run from -21 to 21
+                TestWorld.Set(world.MeshGenerator, "numChunks", new Vector3Int(3, 3, 3));
+                TestWorld.Set(world.MeshGenerator, "boundsSize", 14f);
+                var net = world.gameObject.AddComponent<CaveNetworkModule>();
+                var chambers = world.gameObject.AddComponent<ChambersModule>();
+                (net.seed, net.coverage, net.chamberChance, net.maxNodes) = (seed, coverage, chance, maxNodes);
+                net.tunnelRadius = new Vector2(1.5f, 2.1f);
+                net.GenerateNetwork();
+
+                Assert.NotEmpty(chambers.Rooms);
+                foreach (var op in net.BakedNetwork.Concat(chambers.BakedChambers))
+                {
+                    Vector3 c = op.center;
+                    float room = Mathf.Min(c.y + 21f, Mathf.Min(21f - Mathf.Abs(c.x), 21f - Mathf.Abs(c.z)));
+                    Assert.True(room >= op.radius + Mathf.Abs(op.noiseAmplitude) + op.blendMargin, $"seed {seed}: {c} r {op.radius}");
+                }
+            }
+        }
+
         static CaveNetworkModule Generate(Action<CaveNetworkModule> configure, bool chambers = false)
         {
             var world = TestWorld.Create();

@@ -43,14 +43,14 @@ namespace UltimateProceduralCaves.Tests
             var ore = world.gameObject.AddComponent<OreModule>();
             ore.GetComponent<CaveNetworkModule>().GenerateNetwork();
             ore.GenerateOre();
-            TestWorld.Set(world, "cullViewDistance", 12f);
+            TestWorld.Set(world, "cullViewDistance", 6f);
             TestWorld.Set(world, "cullOutsideView", false);
             var cam = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
             cam.transform.position = ore.Deposits[0].position;
             TestWorld.Play(3);
 
             var visuals = ore.VisualRoot.GetComponentsInChildren<Renderer>();
-            Assert.All(visuals, r => Assert.Equal(r.bounds.SqrDistance(cam.transform.position) <= 144f, r.enabled));
+            Assert.All(visuals, r => Assert.Equal(r.bounds.SqrDistance(cam.transform.position) <= 36f, r.enabled));
             Assert.Contains(visuals, r => !r.enabled);
             Assert.Contains(visuals, r => r.enabled);
         }

@@ -187,6 +187,7 @@ namespace UltimateProceduralCaves.Tests
         {
             var world = TestWorld.Create();
             world.gameObject.AddComponent<ChambersModule>();
+            world.GetComponent<CaveNetworkModule>().chamberRadius = new Vector2(2f, 2.5f);   // rooms that fit the small world
             var ore = world.gameObject.AddComponent<OreModule>();
             configure?.Invoke(ore);
             world.GenerateLandscape();

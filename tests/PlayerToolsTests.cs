@@ -363,6 +363,7 @@ namespace UltimateProceduralCaves.Tests
         {
             var world = TestWorld.Create();
             world.gameObject.AddComponent<ChambersModule>();
+            world.GetComponent<CaveNetworkModule>().chamberRadius = new Vector2(2f, 2.5f);   // rooms that fit the small world
             var biomes = world.gameObject.AddComponent<BiomeModule>();
             var ember = ScriptableObject.CreateInstance<BiomeProfile>();
             ember.ambientColor = new Color(0.4f, 0.1f, 0f);
