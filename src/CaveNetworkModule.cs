@@ -87,8 +87,8 @@ namespace UltimateProceduralCaves
             var surface = GetComponent<DensityGenerator>();
             // Walls as thick as the widest round tunnel's or a room's carving reaches (soft rim and wall noise
             // included), plus a metre, stay between the network and the world's sides and floor, so the
-            // carving never breaks out of the mesh; under
-            // the surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
+            // carving never breaks out of the mesh; under the surface the roof is as thick as the widest carve
+            // plus a metre, so chambers keep theirs too.
             float tunnel = TunnelProfile.CarveSphere(default, tunnelRadius.y, wallNoise).Reach;
             Vector2 room = chambers != null ? ChambersModule.Reach(chamberRadius.y, wallNoise) : Vector2.zero;
             float side = Mathf.Max(tunnel, room.x) + 1f, floor = Mathf.Max(tunnel, room.y) + 1f;
