@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using UnityEditor;
 using UnityEngine;
 using Xunit;
 
@@ -131,6 +132,53 @@ namespace UltimateProceduralCaves.Tests
             finally
             {
                 Application.logMessageReceived -= listen;
+                Application.platform = RuntimePlatform.LinuxEditor;
+            }
+        }
+
+        [Fact]
+        public void OnTheWebGlPlayerChunksAreBuiltRebuiltAndBakedAFewAFrame()
+        {
+            var world = TestWorld.Create();   // 8 chunks
+            TestWorld.Set(world, "saveLandscapeInEditor", false);   // nothing baked: Play builds the terrain
+            var ore = world.gameObject.AddComponent<OreModule>();
+            ore.generateOnStart = true;
+            ore.NetworkModule.GenerateNetwork();
+            var chunks = world.GetComponentsInChildren<Chunk>();
+            Mesh[] old = null;
+            Mesh MeshOf(Chunk c) => c.GetComponent<MeshFilter>().sharedMesh;
+            int Built() => Enumerable.Range(0, chunks.Length).Count(i => MeshOf(chunks[i]) != old[i]);
+            int Baked() => Enumerable.Range(0, chunks.Length).Count(i => MeshOf(chunks[i]) != old[i] && chunks[i].GetComponent<MeshCollider>().sharedMesh == MeshOf(chunks[i]));
+            Application.platform = RuntimePlatform.WebGLPlayer;
+            try
+            {
+                old = chunks.Select(MeshOf).ToArray();
+                EditorApplication.isPlaying = true;
+                for (int frame = 1; frame <= 8; frame++)
+                {
+                    TestWorld.Step(1);
+                    Assert.Equal(Mathf.Min(2 * frame, 8), Built());   // ChunksPerGenerateFrame
+                    Assert.Equal(frame, Baked());                      // ColliderBakesPerFrame
+                    Assert.Equal(frame == 8, world.MeshGenerator.IsGenerated);
+                    Assert.Equal(frame == 8, ore.Deposits.Count > 0);
+                }
+                var spread = ore.Deposits.ToList();
+                ore.GenerateOre();   // on the finished terrain: the spread build's ore saw all of it
+                Assert.Equal(ore.Deposits, spread);
+
+                Assert.True(TestWorld.Down(0f, 0f, out var ground));
+                old = chunks.Select(MeshOf).ToArray();
+                world.Dig(ground.point, 3f);   // where four chunks meet
+                Assert.Equal(0, Built());
+                TestWorld.Step(1);
+                Assert.Equal((2, 1), (Built(), Baked()));   // ChunkRebuildsPerFrame
+                TestWorld.Step(1);
+                Assert.Equal((4, 2), (Built(), Baked()));
+                TestWorld.Step(3);
+                Assert.Equal((4, 4), (Built(), Baked()));
+            }
+            finally
+            {
                 Application.platform = RuntimePlatform.LinuxEditor;
             }
         }
