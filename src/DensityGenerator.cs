@@ -13,5 +13,12 @@ namespace UltimateProceduralCaves
 
         /// <summary>World height of the ground surface at a column (x, z).</summary>
         public abstract float SurfaceHeight(float x, float z);
+
+        // An inspector change here rebuilds the terrain when the generator's Auto Remake After Edit is on.
+        void OnValidate()
+        {
+            var generator = GetComponent<ProceduralWorldGenerator>();
+            if (generator != null) generator.RemakeAfterEdit();
+        }
     }
 }

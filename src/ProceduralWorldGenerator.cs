@@ -1,5 +1,8 @@
 using System;
 using UnityEngine;
+#if UNITY_EDITOR
+using UnityEditor;
+#endif
 
 namespace UltimateProceduralCaves
 {
@@ -139,6 +142,19 @@ namespace UltimateProceduralCaves
         void OnValidate()
         {
             HideEngineComponents();
+            RemakeAfterEdit();
+        }
+
+        /// <summary>
+        /// Editor only, outside Play: with Auto Remake After Edit on, rebuild the terrain once the inspector is
+        /// done with a change here or on a component this generator brought (objects can't be made in OnValidate).
+        /// </summary>
+        internal void RemakeAfterEdit()
+        {
+#if UNITY_EDITOR
+            if (autoRemakeAfterEdit && !Application.isPlaying)
+                EditorApplication.delayCall += () => { if (this != null) GenerateLandscape(); };
+#endif
         }
 
         void Awake()
@@ -171,6 +187,11 @@ namespace UltimateProceduralCaves
                 // 0, such as during a pause menu.
                 _lastChangeTime = Time.unscaledTime;   // anchor the auto-save timer to now
                 DimDirectionalLight();
+#if UNITY_EDITOR
+                // Leaving Play reloads the scene as it was; the editor's generators then take the digging from the asset.
+                EditorApplication.playModeStateChanged -= OnPlayModeStateChanged;
+                EditorApplication.playModeStateChanged += OnPlayModeStateChanged;
+#endif
             }
 
             // Load the saved digging BEFORE the terrain is built so it is baked into the mesh.
@@ -332,6 +353,10 @@ namespace UltimateProceduralCaves
         public void SaveDestruction()
         {
             LandscapeDestructionStore.Save(SaveId, Deformer.Operations);
+#if UNITY_EDITOR
+            // In the editor the digging done in Play also goes into the project asset, to show there after Play.
+            if (Application.isPlaying) SaveDiggingAsset();
+#endif
             // Cleared even when the store logs a write failure, so failed changes are not retried
             // until the next edit.
             _saveDirty = false;
@@ -360,6 +385,42 @@ namespace UltimateProceduralCaves
             LandscapeDestructionStore.Delete(SaveId);
             _saveDirty = false;
         }
+
+#if UNITY_EDITOR
+        string DiggingAssetPath => $"Assets/{gameObject.scene.name}_SavedDigging.asset";
+
+        /// <summary>Write the digging into the Saved Digging asset, made (named after the scene) when the field is empty.</summary>
+        void SaveDiggingAsset()
+        {
+            if (savedDigging == null) savedDigging = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>(DiggingAssetPath);
+            if (savedDigging == null)
+            {
+                savedDigging = ScriptableObject.CreateInstance<LandscapeDigInfo>();
+                AssetDatabase.CreateAsset(savedDigging, DiggingAssetPath);
+            }
+            savedDigging.SetOperations(Deformer.Operations);
+            EditorUtility.SetDirty(savedDigging);
+        }
+
+        static void OnPlayModeStateChanged(PlayModeStateChange state)
+        {
+            if (state != PlayModeStateChange.EnteredEditMode) return;
+            EditorApplication.playModeStateChanged -= OnPlayModeStateChanged;
+            foreach (var generator in FindObjectsByType<ProceduralWorldGenerator>(FindObjectsSortMode.None))
+                generator.RestoreDiggingAsset();
+        }
+
+        /// <summary>Back in the editor: hold the Saved Digging asset and bake its digging into the terrain.</summary>
+        void RestoreDiggingAsset()
+        {
+            if (!saveLandscapeDestruction) return;
+            if (savedDigging == null) savedDigging = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>(DiggingAssetPath);
+            if (savedDigging == null) return;
+            EditorUtility.SetDirty(this);   // the scene keeps the reference
+            Deformer.LoadOperations(savedDigging.operations);
+            if (MeshGenerator.BindBakedVolume()) Deformer.ScheduleLoadedOperationsRebuild();
+        }
+#endif
 
         // ---------- internals ----------
 

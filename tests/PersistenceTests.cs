@@ -1,5 +1,7 @@
 using System.IO;
+using UnityEditor;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace UltimateProceduralCaves.Tests
@@ -19,6 +21,33 @@ namespace UltimateProceduralCaves.Tests
             TestWorld.Play();
 
             Assert.Single(world.Deformer.Operations);
+            Assert.True(TestWorld.Down(-5f, 6f, out var hole));
+            Assert.True(hole.point.y < surface.point.y - 2f);
+        }
+
+        [Fact]
+        public void DiggingSavedInPlayGoesIntoTheScenesAssetWhichTheEditorsTerrainShowsAfterPlay()
+        {
+            var world = TestWorld.Create();
+            world.GenerateLandscape();   // baked in the scene
+            // Leaving Play reloads the scene as it was before Play, before the scripts hear of edit mode.
+            EditorApplication.playModeStateChanged += Reload;
+            void Reload(PlayModeStateChange state)
+            {
+                if (state != PlayModeStateChange.EnteredEditMode) return;
+                EditorApplication.playModeStateChanged -= Reload;
+                world.SavedDigging = null;
+                world.Deformer.ClearOperations();
+                world.GenerateLandscape();
+            }
+            TestWorld.Play();
+            Assert.True(TestWorld.Down(-5f, 6f, out var surface));
+            var dig = world.Dig(surface.point, 3f);
+            TestWorld.Stop();   // quitting saves the dig
+
+            var asset = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>($"Assets/{SceneManager.GetActiveScene().name}_SavedDigging.asset");
+            Assert.Equal(new[] { dig }, asset.operations);
+            Assert.Same(asset, world.SavedDigging);
             Assert.True(TestWorld.Down(-5f, 6f, out var hole));
             Assert.True(hole.point.y < surface.point.y - 2f);
         }

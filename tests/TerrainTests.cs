@@ -99,6 +99,23 @@ namespace UltimateProceduralCaves.Tests
         }
 
         [Fact]
+        public void AutoRemakeAfterEditRebuildsTheTerrainOnAnInspectorChange()
+        {
+            var world = TestWorld.Create();
+            world.GenerateLandscape();
+            var density = world.GetComponent<NoiseDensityGenerator>();
+            float Ground() { Assert.True(TestWorld.Down(3f, 3f, out var hit)); return hit.point.y; }
+            float before = Ground();
+
+            TestWorld.Set(density, "groundLevel", 4f);   // 4 m lower, with Auto Remake After Edit off
+            Assert.Equal(before, Ground());
+            TestWorld.Set(world, "autoRemakeAfterEdit", true);   // a change on the generator
+            Assert.Equal(before - 4f, Ground(), 3);
+            TestWorld.Set(density, "groundLevel", 8f);   // on a component it brought
+            Assert.Equal(before, Ground(), 3);
+        }
+
+        [Fact]
         public void TheSunIsDimmedInPlayAndRestoredOnDisable()
         {
             var world = TestWorld.Create();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEditor;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace UltimateProceduralCaves.Tests
 {
@@ -11,12 +12,15 @@ namespace UltimateProceduralCaves.Tests
     /// </summary>
     public static class TestWorld
     {
-        /// <summary>A 2×2×2 world of 16 m chunks at 1 m cells, not yet playing. keepSaves keeps the save folder.</summary>
+        /// <summary>A 2×2×2 world of 16 m chunks at 1 m cells, not yet playing. keepSaves keeps the save folder and scene name.</summary>
         public static ProceduralWorldGenerator Create(bool keepSaves = false)
         {
             EditorApplication.NewScene();
             if (!keepSaves)
+            {
                 Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "upc-tests", Guid.NewGuid().ToString("N"));
+                SceneManager.ActiveSceneName = Guid.NewGuid().ToString("N");   // its own Saved Digging asset too
+            }
             var world = new GameObject("World").AddComponent<ProceduralWorldGenerator>();
             Set(world.MeshGenerator, "numChunks", new Vector3Int(2, 2, 2));
             Set(world.MeshGenerator, "boundsSize", 16f);
