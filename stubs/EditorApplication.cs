@@ -8,13 +8,13 @@ using Object = UnityEngine.Object;
 
 namespace UnityEditor
 {
+    public enum PlayModeStateChange { EnteredEditMode, ExitingEditMode, EnteredPlayMode, ExitingPlayMode }
+
     /// <summary>
     /// The editor's Play controls: isPlaying = true loads the scene into Play (Awake, OnEnable),
     /// Step() runs one frame of Time.captureDeltaTime seconds, isPlaying = false leaves Play
     /// (OnApplicationQuit, OnDisable). The stand-in's own: NewScene().
     /// </summary>
-    public enum PlayModeStateChange { EnteredEditMode, ExitingEditMode, EnteredPlayMode, ExitingPlayMode }
-
     public static class EditorApplication
     {
         public delegate void CallbackFunction();
