@@ -389,11 +389,14 @@ namespace UltimateProceduralCaves
 #if UNITY_EDITOR
         string DiggingAssetPath => $"Assets/{gameObject.scene.name}_SavedDigging.asset";
 
+        /// <summary>The Saved Digging asset: the field, else the one named after the scene (then held).</summary>
+        LandscapeDigInfo DiggingAsset
+            => savedDigging != null ? savedDigging : (savedDigging = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>(DiggingAssetPath));
+
         /// <summary>Write the digging into the Saved Digging asset, made (named after the scene) when the field is empty.</summary>
         void SaveDiggingAsset()
         {
-            if (savedDigging == null) savedDigging = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>(DiggingAssetPath);
-            if (savedDigging == null)
+            if (DiggingAsset == null)
             {
                 savedDigging = ScriptableObject.CreateInstance<LandscapeDigInfo>();
                 AssetDatabase.CreateAsset(savedDigging, DiggingAssetPath);
@@ -413,9 +416,7 @@ namespace UltimateProceduralCaves
         /// <summary>Back in the editor: hold the Saved Digging asset and bake its digging into the terrain.</summary>
         void RestoreDiggingAsset()
         {
-            if (!saveLandscapeDestruction) return;
-            if (savedDigging == null) savedDigging = AssetDatabase.LoadAssetAtPath<LandscapeDigInfo>(DiggingAssetPath);
-            if (savedDigging == null) return;
+            if (!saveLandscapeDestruction || DiggingAsset == null) return;
             EditorUtility.SetDirty(this);   // the scene keeps the reference
             Deformer.LoadOperations(savedDigging.operations);
             if (MeshGenerator.BindBakedVolume()) Deformer.ScheduleLoadedOperationsRebuild();
