@@ -85,18 +85,16 @@ namespace UltimateProceduralCaves
 
             var chambers = GetComponent<ChambersModule>();
             var surface = GetComponent<DensityGenerator>();
-            // Walls as thick as the widest round tunnel's or a room's carving reaches (soft rim and wall noise
-            // included), plus a metre, stay between the network and the world's sides and floor, so the
-            // carving never breaks out of the mesh; under the surface the roof is as thick as the widest carve
-            // plus a metre, so chambers keep theirs too.
-            float tunnel = TunnelProfile.CarveSphere(default, tunnelRadius.y, wallNoise).Reach;
-            Vector2 room = chambers != null ? ChambersModule.Reach(chamberRadius.y, wallNoise) : Vector2.zero;
-            float side = Mathf.Max(tunnel, room.x) + 1f, floor = Mathf.Max(tunnel, room.y) + 1f;
+            // Walls as thick as the widest round tunnel's carving reaches (soft rim and wall noise included),
+            // plus a metre, stay between the network and the world's sides and floor, so the carving never
+            // breaks out of the mesh (the Chambers module keeps its rooms a metre off them too); under the
+            // surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
+            float wall = TunnelProfile.CarveSphere(default, tunnelRadius.y, wallNoise).Reach + 1f;
             var p = new CaveNetworkParams
             {
-                minXZ = minXZ + Vector2.one * side,
-                maxXZ = maxXZ - Vector2.one * side,
-                floorY = topY - height + floor,
+                minXZ = minXZ + Vector2.one * wall,
+                maxXZ = maxXZ - Vector2.one * wall,
+                floorY = topY - height + wall,
                 fallbackTopY = topY,
                 topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y) + 1f,
                 surfaceY = surface != null ? surface.SurfaceHeight : (Func<float, float, float>)null,
@@ -123,7 +121,7 @@ namespace UltimateProceduralCaves
             network = CaveNetworkBuilder.Build(p, rng);
             bakedNetwork = CaveNetworkBuilder.Bake(network, p, rng);
             if (chambers != null)
-                chambers.Rebuild(network, wallNoise, rng);
+                chambers.Rebuild(network, wallNoise, rng, new Vector3(minXZ.x, topY - height, minXZ.y), maxXZ);
 
             LandscapeBakedEdits.ApplyToDeformer(landscape, false);
             landscape.GenerateLandscape();

@@ -20,8 +20,11 @@ namespace UltimateProceduralCaves
         /// <summary>The carve ops of the rooms, in application order.</summary>
         public IReadOnlyList<LandscapeDeformOperation> BakedChambers => bakedChambers;
 
-        /// <summary>A room per chamber node of <paramref name="graph"/>, with its shape, category and carving.</summary>
-        internal void Rebuild(CaveNetworkGraph graph, float wallNoise, System.Random rng)
+        /// <summary>
+        /// A room per chamber node of <paramref name="graph"/>, with its shape, category and carving, kept a metre
+        /// inside the world's floor and sides (from <paramref name="worldMin"/> to <paramref name="worldMaxXZ"/>).
+        /// </summary>
+        internal void Rebuild(CaveNetworkGraph graph, float wallNoise, System.Random rng, Vector3 worldMin, Vector2 worldMaxXZ)
         {
             rooms.Clear();
             bakedChambers.Clear();
@@ -38,8 +41,8 @@ namespace UltimateProceduralCaves
                 room.category = Categorize(room, maxLevel > 0 && n.level == maxLevel, rng);
                 // The shallowest room is where a player starts.
                 if (start < 0 || n.position.y > rooms[start].center.y) start = rooms.Count;
+                room.radius = Carve(room, wallNoise, rng, worldMin, worldMaxXZ);
                 rooms.Add(room);
-                Carve(room, wallNoise, rng);
             }
             if (start >= 0)
             {
@@ -48,14 +51,6 @@ namespace UltimateProceduralCaves
                 rooms[start] = first;
             }
         }
-
-        /// <summary>
-        /// How far the carving of a room of radius <paramref name="radius"/> reaches from its centre, soft rims and
-        /// wall noise included: x sideways (a Hall's end spheres), y down (a Pit's shaft).
-        /// </summary>
-        internal static Vector2 Reach(float radius, float wallNoise)
-            => new Vector2(1.4f * radius + TunnelProfile.CarveSphere(default, 0.75f * radius, wallNoise).Reach,
-                2.4f * radius + TunnelProfile.CarveSphere(default, 0.55f * radius, wallNoise).Reach);
 
         static ChamberCategory Categorize(in CaveRoom room, bool deepest, System.Random rng)
         {
@@ -77,14 +72,21 @@ namespace UltimateProceduralCaves
         }
 
         // The shape's form as carve spheres: offsets along a random horizontal axis, across it and up, and
-        // each sphere's radius, as fractions of the room's radius.
-        void Carve(CaveRoom room, float wallNoise, System.Random rng)
+        // each sphere's radius, as fractions of the room's radius. Returns the radius carved.
+        float Carve(CaveRoom room, float wallNoise, System.Random rng, Vector3 worldMin, Vector2 worldMaxXZ)
         {
             float yaw = (float)rng.NextDouble() * Mathf.PI;
             Vector3 along = new Vector3(Mathf.Cos(yaw), 0f, Mathf.Sin(yaw)), across = new Vector3(-along.z, 0f, along.x);
-            float r = room.radius;
-            void Add(float a, float c, float up, float radius)
-                => bakedChambers.Add(TunnelProfile.CarveSphere(room.center + (along * a + across * c + Vector3.up * up) * r, radius * r, wallNoise));
+            var form = new List<Vector4>();
+            void Add(float a, float c, float up, float radius) => form.Add(new Vector4(a, c, up, radius));
+            LandscapeDeformOperation Sphere(Vector4 f, float r)
+                => TunnelProfile.CarveSphere(room.center + (along * f.x + across * f.y + Vector3.up * f.z) * r, f.w * r, wallNoise);
+            bool Clear(LandscapeDeformOperation op)
+            {
+                float reach = op.Reach + 1f;
+                return op.center.y - reach >= worldMin.y && op.center.x - reach >= worldMin.x && op.center.z - reach >= worldMin.z
+                    && op.center.x + reach <= worldMaxXZ.x && op.center.z + reach <= worldMaxXZ.y;
+            }
 
             switch (room.shape)
             {
@@ -118,6 +120,13 @@ namespace UltimateProceduralCaves
                     }
                     break;
             }
+
+            // A room whose carving (wall noise and soft rim included) would come within a metre of the world's
+            // floor or sides is carved smaller until it doesn't, down to half a metre.
+            float carved = room.radius;
+            while (carved > 0.5f && !form.TrueForAll(f => Clear(Sphere(f, carved)))) carved *= 0.95f;
+            foreach (var f in form) bakedChambers.Add(Sphere(f, carved));
+            return carved;
         }
     }
 }

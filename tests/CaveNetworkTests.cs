@@ -140,7 +140,14 @@ namespace UltimateProceduralCaves.Tests
             var g = net.Network;
             Assert.Equal(g.NodeCount, chambers.Rooms.Count);
             Assert.All(chambers.Rooms, r => Assert.Equal(g.nodes[r.node].position, r.center));
-            Assert.All(chambers.Rooms, r => Assert.InRange(r.Radius, net.chamberRadius.x, net.chamberRadius.y));
+            // A room is carved at its node's radius, drawn from chamberRadius, unless it was shrunk to keep a metre
+            // off the world's floor and sides: then it is near them (a room's shapes reach at most ~3.2 radii).
+            foreach (var r in chambers.Rooms)
+            {
+                float drawn = g.nodes[r.node].radius, wall = Mathf.Min(r.center.y + 16f, 16f - Mathf.Max(Mathf.Abs(r.center.x), Mathf.Abs(r.center.z)));
+                Assert.InRange(drawn, net.chamberRadius.x, net.chamberRadius.y);
+                Assert.True(r.Radius == drawn || r.Radius < drawn && wall < 3.2f * drawn + net.wallNoise + 1f, $"{r.center} r {r.Radius}");
+            }
             Assert.NotEmpty(chambers.BakedChambers);
 
             // One biome per category, each claiming only its own: every room seeds a zone of its claimer.
@@ -164,23 +171,43 @@ namespace UltimateProceduralCaves.Tests
         {
             foreach (var (seed, coverage, chance, maxNodes) in new[] { (2024, 0.8f, 0.35f, 30), (555, 0.45f, 0.6f, 18) })
             {
-                var world = TestWorld.Create();   // 3×3×3 chunks of 14 m: x, y and z run from -21 to 21
-                TestWorld.Set(world.MeshGenerator, "numChunks", new Vector3Int(3, 3, 3));
-                TestWorld.Set(world.MeshGenerator, "boundsSize", 14f);
-                var net = world.gameObject.AddComponent<CaveNetworkModule>();
-                var chambers = world.gameObject.AddComponent<ChambersModule>();
-                (net.seed, net.coverage, net.chamberChance, net.maxNodes) = (seed, coverage, chance, maxNodes);
-                net.tunnelRadius = new Vector2(1.5f, 2.1f);
-                net.GenerateNetwork();
-
-                Assert.NotEmpty(chambers.Rooms);
-                foreach (var op in net.BakedNetwork.Concat(chambers.BakedChambers))
+                var chambers = GenerateInside(new Vector3Int(3, 3, 3), 14f, net =>
                 {
-                    Vector3 c = op.center;
-                    float room = Mathf.Min(c.y + 21f, Mathf.Min(21f - Mathf.Abs(c.x), 21f - Mathf.Abs(c.z)));
-                    Assert.True(room >= op.radius + Mathf.Abs(op.noiseAmplitude) + op.blendMargin, $"seed {seed}: {c} r {op.radius}");
-                }
+                    (net.seed, net.coverage, net.chamberChance, net.maxNodes) = (seed, coverage, chance, maxNodes);
+                    net.tunnelRadius = new Vector2(1.5f, 2.1f);
+                });
+                Assert.NotEmpty(chambers.Rooms);
             }
+
+            // The default world (4×2×4 chunks of 16 m) with the modules' defaults keeps a network of its size:
+            // the rooms keep their own wall instead of thickening the whole network's.
+            foreach (int seed in new[] { 7331, 99 })
+            {
+                var chambers = GenerateInside(new Vector3Int(4, 2, 4), 16f, net => net.seed = seed);
+                Assert.True(chambers.GetComponent<CaveNetworkModule>().Network.NodeCount >= 20, $"seed {seed}");
+                Assert.True(chambers.Rooms.Count > 1, $"seed {seed}");
+            }
+        }
+
+        // A network with rooms in a world of chunks × size metres around the origin; every carve op of its
+        // tunnels and rooms keeps its radius, wall noise and soft rim inside the world's floor and sides.
+        static ChambersModule GenerateInside(Vector3Int chunks, float size, Action<CaveNetworkModule> configure)
+        {
+            var world = TestWorld.Create();
+            TestWorld.Set(world.MeshGenerator, "numChunks", chunks);
+            TestWorld.Set(world.MeshGenerator, "boundsSize", size);
+            var net = world.gameObject.AddComponent<CaveNetworkModule>();
+            var chambers = world.gameObject.AddComponent<ChambersModule>();
+            configure(net);
+            net.GenerateNetwork();
+            Vector3 half = new Vector3(chunks.x, chunks.y, chunks.z) * (size * 0.5f);
+            foreach (var op in net.BakedNetwork.Concat(chambers.BakedChambers))
+            {
+                Vector3 c = op.center;
+                float room = Mathf.Min(c.y + half.y, Mathf.Min(half.x - Mathf.Abs(c.x), half.z - Mathf.Abs(c.z)));
+                Assert.True(room >= op.radius + Mathf.Abs(op.noiseAmplitude) + op.blendMargin, $"seed {net.seed}: {c} r {op.radius}");
+            }
+            return chambers;
         }
 
         static CaveNetworkModule Generate(Action<CaveNetworkModule> configure, bool chambers = false)
