@@ -85,11 +85,14 @@ namespace UltimateProceduralCaves
 
             var chambers = GetComponent<ChambersModule>();
             var surface = GetComponent<DensityGenerator>();
-            // Walls as thick as the widest round tunnel's carving reaches (soft rim and wall noise included),
-            // plus a metre, stay between the network and the world's sides and floor, so the carving never
-            // breaks out of the mesh (the Chambers module keeps its rooms a metre off them too); under the
-            // surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
-            float wall = TunnelProfile.CarveSphere(default, tunnelRadius.y, wallNoise).Reach + 1f;
+            // The Chambers module carves the chamber nodes with their room shapes instead.
+            bool plainChambers = carveChambers && chambers == null;
+            // Walls as thick as the widest round tunnel's (or plain chamber sphere's) carving reaches (soft rim
+            // and wall noise included), plus a metre, stay between the network and the world's sides and floor,
+            // so the carving never breaks out of the mesh (the Chambers module keeps its rooms a metre off them
+            // too); under the surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
+            float widest = plainChambers ? Mathf.Max(tunnelRadius.y, chamberRadius.y) : tunnelRadius.y;
+            float wall = TunnelProfile.CarveSphere(default, widest, wallNoise).Reach + 1f;
             var p = new CaveNetworkParams
             {
                 minXZ = minXZ + Vector2.one * wall,
@@ -112,8 +115,7 @@ namespace UltimateProceduralCaves
                 maxNodes = maxNodes,
                 profiles = ModuleUtility.EffectiveProfiles(profiles, TunnelProfile.Fallback),
                 shaftProfile = shaftProfile != null ? shaftProfile : TunnelProfile.Fallback(),
-                // The Chambers module carves the chamber nodes with their room shapes instead.
-                carveChambers = carveChambers && chambers == null,
+                carveChambers = plainChambers,
             };
 
             // One generator for graph, bake and rooms, so one seed repeats all of them.

@@ -171,43 +171,45 @@ namespace UltimateProceduralCaves.Tests
         {
             foreach (var (seed, coverage, chance, maxNodes) in new[] { (2024, 0.8f, 0.35f, 30), (555, 0.45f, 0.6f, 18) })
             {
-                var chambers = GenerateInside(new Vector3Int(3, 3, 3), 14f, net =>
+                var net = GenerateInside(new Vector3Int(3, 3, 3), 14f, true, n =>
                 {
-                    (net.seed, net.coverage, net.chamberChance, net.maxNodes) = (seed, coverage, chance, maxNodes);
-                    net.tunnelRadius = new Vector2(1.5f, 2.1f);
+                    (n.seed, n.coverage, n.chamberChance, n.maxNodes) = (seed, coverage, chance, maxNodes);
+                    n.tunnelRadius = new Vector2(1.5f, 2.1f);
                 });
-                Assert.NotEmpty(chambers.Rooms);
+                Assert.NotEmpty(net.GetComponent<ChambersModule>().Rooms);
             }
 
             // The default world (4×2×4 chunks of 16 m) with the modules' defaults keeps a network of its size:
-            // the rooms keep their own wall instead of thickening the whole network's.
-            foreach (int seed in new[] { 7331, 99 })
+            // the rooms keep their own wall instead of thickening the whole network's. Without a Chambers
+            // module the network's own chamber spheres keep inside too.
+            foreach (var (seed, withChambers) in new[] { (7331, true), (99, true), (99, false), (2024, false) })
             {
-                var chambers = GenerateInside(new Vector3Int(4, 2, 4), 16f, net => net.seed = seed);
-                Assert.True(chambers.GetComponent<CaveNetworkModule>().Network.NodeCount >= 20, $"seed {seed}");
-                Assert.True(chambers.Rooms.Count > 1, $"seed {seed}");
+                var net = GenerateInside(new Vector3Int(4, 2, 4), 16f, withChambers, n => n.seed = seed);
+                Assert.True(net.Network.NodeCount >= 20, $"seed {seed}");
+                if (withChambers) Assert.True(net.GetComponent<ChambersModule>().Rooms.Count > 1, $"seed {seed}");
+                else Assert.Contains(net.Network.nodes, n => n.type == CaveNodeType.Chamber);
             }
         }
 
-        // A network with rooms in a world of chunks × size metres around the origin; every carve op of its
-        // tunnels and rooms keeps its radius, wall noise and soft rim inside the world's floor and sides.
-        static ChambersModule GenerateInside(Vector3Int chunks, float size, Action<CaveNetworkModule> configure)
+        // A network (with a Chambers module's rooms or its own chamber spheres) in a world of chunks × size metres
+        // around the origin; every carve op keeps its radius, wall noise and soft rim inside the world's floor and sides.
+        static CaveNetworkModule GenerateInside(Vector3Int chunks, float size, bool withChambers, Action<CaveNetworkModule> configure)
         {
             var world = TestWorld.Create();
             TestWorld.Set(world.MeshGenerator, "numChunks", chunks);
             TestWorld.Set(world.MeshGenerator, "boundsSize", size);
             var net = world.gameObject.AddComponent<CaveNetworkModule>();
-            var chambers = world.gameObject.AddComponent<ChambersModule>();
+            var chambers = withChambers ? world.gameObject.AddComponent<ChambersModule>() : null;
             configure(net);
             net.GenerateNetwork();
             Vector3 half = new Vector3(chunks.x, chunks.y, chunks.z) * (size * 0.5f);
-            foreach (var op in net.BakedNetwork.Concat(chambers.BakedChambers))
+            foreach (var op in net.BakedNetwork.Concat(chambers != null ? chambers.BakedChambers : new LandscapeDeformOperation[0]))
             {
                 Vector3 c = op.center;
                 float room = Mathf.Min(c.y + half.y, Mathf.Min(half.x - Mathf.Abs(c.x), half.z - Mathf.Abs(c.z)));
                 Assert.True(room >= op.radius + Mathf.Abs(op.noiseAmplitude) + op.blendMargin, $"seed {net.seed}: {c} r {op.radius}");
             }
-            return chambers;
+            return net;
         }
 
         static CaveNetworkModule Generate(Action<CaveNetworkModule> configure, bool chambers = false)
