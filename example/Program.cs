@@ -108,7 +108,8 @@ static class Program
             if (!ore.TryGetNearest(player.position, out var target)) return "no deposit";
             Vector3 away = new Vector3(target.normal.x, 0f, target.normal.z);
             if (away.sqrMagnitude < 0.01f) away = Vector3.ProjectOnPlane(player.position - target.position, Vector3.up);
-            player.position = target.position + away.normalized * 2f + Vector3.up * 0.5f;   // walks up to it
+            Tap(Keyboard.current.spaceKey); Tap(Keyboard.current.spaceKey);   // flies, as the deposit may sit high on a wall
+            player.position = target.position + away.normalized * 2f + Vector3.up * 0.5f;   // up to it
             Frames(20);
             Aim(target.position);
             IReadOnlyList<string> toasts = Array.Empty<string>();
@@ -120,6 +121,7 @@ static class Program
                 if (shown.Count > 0) toasts = shown;
             }
             Mouse.current.leftButton.Release();
+            Tap(Keyboard.current.spaceKey); Tap(Keyboard.current.spaceKey);   // and walks again
             Frames(1);
             return $"{before} deposits; the nearest ({target.tag}) mined out, {ore.DepositCount} left; toasts: {string.Join(" | ", toasts)}";
         });

@@ -36,12 +36,15 @@ namespace UltimateProceduralCaves
             int nodeCount = graph.NodeCount;
             var depths = ComputeDepths(graph);
 
-            // Room seeds are reserved from the budget (capped so they can't crowd out
-            // the backbone) so max_biome_seeds stays a hard cap on the FINAL count.
-            int reserved = rooms != null ? Mathf.Min(rooms.Count, maxSeeds / 3) : 0;
-            // The clamp's upper bound is evaluated first, so maxSeeds 3 with zoneCount 10 gives
-            // reserved 1 and k = min(nodeCount, 2); lower bound 1 still wins if maxSeeds -
-            // reserved is 0.
+            // Seeds for the rooms a profile claims are reserved from the budget (capped so they
+            // can't crowd out the backbone) so max_biome_seeds stays a hard cap on the FINAL count.
+            int reserved = 0;
+            if (rooms != null)
+                for (int r = 0; r < rooms.Count; r++)
+                    if (FindClaimer(profiles, rooms[r].category) != null) reserved++;
+            reserved = Mathf.Min(reserved, maxSeeds / 3);
+            // maxSeeds 3 with zoneCount 10 and a claimed room gives reserved 1 and
+            // k = min(nodeCount, 2); maxSeeds - reserved stays at least 1, as reserved is at most a third.
             int k = Mathf.Clamp(zoneCount, 1, Mathf.Min(nodeCount, maxSeeds - reserved));
 
             // --- backbone seeds: farthest-point sampling for even spread -------------

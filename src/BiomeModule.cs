@@ -516,6 +516,12 @@ namespace UltimateProceduralCaves
         {
             // The texture array is released on disable. OnEnable rebuilds it through RebuildLook.
             ReleaseLayerArray();
+            // Until then the terrain shows no zones, and so samples no released array.
+            var landscape = Landscape;
+            var mc = landscape != null ? landscape.MeshGenerator : null;
+            var mat = mc != null ? mc.Material : null;
+            if (mat != null && mat.HasProperty(BiomeCountId))
+                mat.SetFloat(BiomeCountId, 0f);
         }
 
         void OnDestroy()
@@ -834,7 +840,7 @@ namespace UltimateProceduralCaves
             var profile = GetBiomeAt(cam.transform.position);
             if (profile == null) return;
 
-            // This is a frame-rate independent exponential approach. Speed 2 at 60 veldatix gives t
+            // This is a frame-rate independent exponential approach. Speed 2 at 60 fps gives t
             // ≈ 1 - e^(-0.0333) ≈ 0.033 per frame. Speed 0 gives t = 0, which freezes the current
             // values.
             float t = 1f - Mathf.Exp(-ambienceBlendSpeed * Time.deltaTime);

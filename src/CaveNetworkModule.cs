@@ -90,7 +90,8 @@ namespace UltimateProceduralCaves
             // Walls as thick as the widest round tunnel's (or plain chamber sphere's) carving reaches (soft rim
             // and wall noise included), plus a metre, stay between the network and the world's sides and floor,
             // so the carving never breaks out of the mesh (the Chambers module keeps its rooms a metre off them
-            // too); under the surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too.
+            // too); under the surface the roof is as thick as the widest carve plus a metre, so chambers keep theirs too
+            // (a Dome's vault and a Cavern's lumps rise 1.15 radii above their node, with the wall noise on top).
             float widest = plainChambers ? Mathf.Max(tunnelRadius.y, chamberRadius.y) : tunnelRadius.y;
             float wall = TunnelProfile.CarveSphere(default, widest, wallNoise).Reach + 1f;
             var p = new CaveNetworkParams
@@ -99,7 +100,7 @@ namespace UltimateProceduralCaves
                 maxXZ = maxXZ - Vector2.one * wall,
                 floorY = topY - height + wall,
                 fallbackTopY = topY,
-                topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y) + 1f,
+                topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y * 1.15f) + wallNoise + 1f,
                 surfaceY = surface != null ? surface.SurfaceHeight : (Func<float, float, float>)null,
                 coverage = coverage,
                 density = density,

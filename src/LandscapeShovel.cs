@@ -243,7 +243,7 @@ namespace UltimateProceduralCaves
             }
             else if (build && buildInAir)
             {
-                // Nothing ahead within reach: build (raise ground) at a point out in the air, reach away.
+                // Nothing ahead within reach: build (raise ground) at a point out in the air, airBuildDistance away (at least MinAirDistance, at most reach).
                 float dist = Mathf.Clamp(airBuildDistance, MinAirDistance, reach);
                 point = ray.origin + ray.direction * dist;
                 // hit stays default; callers that need TryDig's out-hit should know the point is open air.

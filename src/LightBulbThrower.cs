@@ -31,13 +31,14 @@ namespace UltimateProceduralCaves
         /// <summary>
         /// Starts well in the past so the first throw is never blocked by the cooldown check.
         /// </summary>
-        private float _lastThrowTime = -10f;
+        private float _lastThrowTime = float.NegativeInfinity;
 
         private void Awake()
         {
             if (throwOrigin == null)
             {
                 Camera cam = GetComponentInChildren<Camera>();
+                if (cam == null) cam = Camera.main;
                 if (cam != null) throwOrigin = cam.transform;
             }
         }

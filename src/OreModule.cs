@@ -63,7 +63,7 @@ namespace UltimateProceduralCaves
         [Range(1, 64)] public int maxChunksPerDeposit = 16;
         [Tooltip("Ore Profile assets defining the resources (iron, gold, crystal, …), their look and which biomes " +
                  "they belong to. Auto-filled with the bundled set (Profiles/Ore) — add, remove or tweak any of them, " +
-                 "or make your own via Create ▸ Cavernworks Studio ▸ Ultimate Procedural Caves ▸ Ore Profile.")]
+                 "or make your own via Create ▸ BelnoDor ▸ Ultimate Procedural Caves ▸ Ore Profile.")]
         public List<OreProfile> oreProfiles = new List<OreProfile>();
 
         [Tooltip("Which physics layers count as the terrain surface. Leave as Nothing to use every layer " +
@@ -160,6 +160,8 @@ namespace UltimateProceduralCaves
             for (var i = 0; i < deposits.Count; i++)
             {
                 OreDeposit d = deposits[i];
+                // OreField numbers the profiles without the list's empty slots; the deposit keeps its slot in the list.
+                d.profileIndex = oreProfiles != null ? oreProfiles.IndexOf(profiles[d.profileIndex]) : -1;
                 // The chunk count is stamped at full budget here, so the snapshot taken next is
                 // the pristine baseline for save and refill.
                 d.chunksLeft = TotalChunks(d, ProfileFor(d, oreProfiles));

@@ -67,7 +67,7 @@ namespace UltimateProceduralCaves
         public GameObject prefab;
         /// <summary>
         /// Picks are proportional: weights 1 and 3 give a quarter and three quarters; a weight of 0
-        /// is never picked.
+        /// is never picked while another prefab has weight (with every weight 0 the pick is even).
         /// </summary>
         [Tooltip("Relative chance of picking this prefab among the biome's props (higher = more common).")]
         [Min(0f)] public float weight;

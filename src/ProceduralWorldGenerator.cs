@@ -31,7 +31,7 @@ namespace UltimateProceduralCaves
 
         [Tooltip("Name of the save file (standalone builds). Leave empty to build one automatically from the " +
                  "scene and object name. Set a fixed value if you want several objects to share one save.")]
-        [SerializeField] private string saveId = "saved_ls";
+        [SerializeField] private string saveId = "";
 
         [Tooltip("How long to wait after the last dig before auto-saving, in seconds.\nHigher = fewer disk writes, but more recent digging could be lost on a crash.\nLower = saves almost immediately, at the cost of more frequent writes.")]
         [Min(0f)] [SerializeField] private float autoSaveDelay = 1.5f;
@@ -253,6 +253,8 @@ namespace UltimateProceduralCaves
             // Pairs with the unsubscribe in OnDisable, which keeps disable and enable cycles from
             // subscribing twice.
             Deformer.Changed += OnDeformerChanged;
+            // Enabled again in Play, the caves are dimmed again (OnDisable gave the sun back).
+            if (Application.isPlaying) DimDirectionalLight();
         }
 
         void OnDisable()
@@ -287,6 +289,8 @@ namespace UltimateProceduralCaves
         {
             // Has to be set before Generate so the chunks built in this pass follow the setting.
             MeshGenerator.SaveChunksInScene = saveLandscapeInEditor;
+            // The modules' edits aren't saved with the deformer, so a reopened scene's rebuild takes them again.
+            LandscapeBakedEdits.ApplyToDeformer(this);
             MeshGenerator.Generate();
             Generated?.Invoke();
         }
@@ -383,6 +387,10 @@ namespace UltimateProceduralCaves
             // visible until the next generation.
             Deformer.ClearOperations();
             LandscapeDestructionStore.Delete(SaveId);
+#if UNITY_EDITOR
+            // The digging saved into the project asset in Play goes too, or the next Play would replay it.
+            if (Application.isPlaying && DiggingAsset != null) SaveDiggingAsset();
+#endif
             _saveDirty = false;
         }
 
@@ -419,6 +427,7 @@ namespace UltimateProceduralCaves
             if (!saveLandscapeDestruction || DiggingAsset == null) return;
             EditorUtility.SetDirty(this);   // the scene keeps the reference
             Deformer.LoadOperations(savedDigging.operations);
+            LandscapeBakedEdits.ApplyToDeformer(this);   // the reloaded deformer holds no module edits
             if (MeshGenerator.BindBakedVolume()) Deformer.ScheduleLoadedOperationsRebuild();
         }
 #endif

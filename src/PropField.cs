@@ -312,7 +312,7 @@ namespace UltimateProceduralCaves
             {
                 // Each corner is scaled and rotated exactly as the spawned instance will be, then
                 // measured along the normal.
-                float along = Vector3.Dot(rotation * (corners[i] * scale), normal);
+                float along = Vector3.Dot(rotation * (Vector3.Scale(corners[i], prefab.transform.localScale) * scale), normal);
                 if (along < lowest)
                     lowest = along;
             }

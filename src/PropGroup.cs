@@ -133,7 +133,7 @@ namespace UltimateProceduralCaves
             }
 
             // The roll lies in [0, totalWeight). With weights 1 and 3 and a roll of 2.5, it
-            // becomes 1.5 after the first entry and -0.5 after the second, so the second entry is
+            // becomes 1.5 after the first entry and -1.5 after the second, so the second entry is
             // picked.
             double roll = rng.NextDouble() * totalWeight;
 

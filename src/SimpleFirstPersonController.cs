@@ -179,6 +179,8 @@ namespace UltimateProceduralCaves
                 // The player's own colliders are skipped so the body does not report itself as
                 // buried.
                 if (c.transform == transform || c.transform.IsChildOf(transform)) continue;
+                // Nor does what is set to pass through it, such as a bulb it just threw.
+                if (Physics.GetIgnoreCollision(c, _controller)) continue;
                 return true;
             }
             return false;

@@ -17,7 +17,7 @@ namespace UltimateProceduralCaves
         // Surfaces whose normal is more vertical than this count as floor / ceiling.
         private const float VerticalDot = 0.5f;
 
-        // Upper bound on the spheres in one chain, so a long thin spike stays cheap to apply.
+        // Upper bound on the steps along one chain (a chain has one sphere more), so a long thin spike stays cheap to apply.
         private const int MaxSpheres = 24;
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace UltimateProceduralCaves
         {
             // Spheres about half a base radius apart, so the chain reads as one smooth cone.
             int n = Mathf.Clamp(Mathf.CeilToInt(length / (radius * 0.5f)), 3, MaxSpheres);
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i <= n; i++)
             {
                 float t = (float)i / n;
                 AddSphere(root + dir * (length * t), radius * (1f - t), radius, roughness, rng, result);

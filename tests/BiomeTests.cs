@@ -107,6 +107,18 @@ namespace UltimateProceduralCaves.Tests
             Assert.True(RenderSettings.fogColor.r > 0.9f);
             TestWorld.Stop();
 
+            // Switched off, the terrain shows no zones; switched on again, it shows them.
+            biomes.enabled = false;
+            Assert.Equal(0f, mat.GetFloat("_BiomeCount"));
+            biomes.enabled = true;
+            Assert.Equal(zones.Count, mat.GetFloat("_BiomeCount"));
+
+            // Rooms no profile claims hold back no zones: 24 asked, 24 given beside 12 rooms.
+            var graph = new CaveNetworkGraph();
+            for (int i = 0; i < 30; i++) graph.nodes.Add(new CaveNetworkNode { position = new Vector3(i * 3f, 0f, 0f) });
+            var rooms = Enumerable.Range(0, 12).Select(i => new CaveRoom { center = graph.nodes[i].position }).ToList();
+            Assert.Equal(24, BiomeMap.Assign(graph, rooms, new[] { rock }, 24, BiomeModule.MaxZones, new System.Random(1)).Count);
+
             biomes.ClearBiomes();
             Assert.Equal(0, biomes.ZoneCount);
             Assert.Equal(0f, mat.GetFloat("_BiomeCount"));
@@ -135,8 +147,9 @@ namespace UltimateProceduralCaves.Tests
                 bool growsUp = tip.y > root.y;
                 // Each kind grows only in the biome that has it enabled.
                 Assert.Same(growsUp ? mites : tites, biomes.GetBiomeAt(root));
-                // It tapers to a point.
+                // It tapers to a point at its full length (heightRange starts at 1.5 m).
                 Assert.True(f[^1].Radius < f[0].Radius * 0.5f);
+                Assert.True(Vector3.Distance(root, tip) >= 1.5f, $"{root} to {tip}");
                 // And it is terrain geometry: a ray along its axis toward the root stops on it well
                 // before the floor / ceiling it grew from.
                 Vector3 dir = growsUp ? Vector3.down : Vector3.up;
@@ -219,6 +232,17 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(0, biomes.PropCount);
             Assert.Null(biomes.PropRoot);
             Assert.DoesNotContain(biomes.GetComponentsInChildren<Transform>(), t => t.name == "Props (generated)");
+
+            // A prefab scaled at its root stands on its spawned size: a 1 m box at root scale 2 is lifted by the placement's scale.
+            var boulder = new GameObject("Boulder");
+            boulder.transform.localScale = Vector3.one * 2f;
+            boulder.AddComponent<BoxCollider>();
+            profile.propGroups = new[] { Group(PrefabUtility.SaveAsPrefabAsset(boulder, "Assets/Boulder.prefab"), PropSurface.Floor, 1) };
+            Object.DestroyImmediate(boulder);
+            biomes.GenerateProps();
+            var placed = Assert.Single(biomes.PropPlacements);
+            Assert.True(Physics.Raycast(placed.position, Vector3.down, out RaycastHit floor, 5f));
+            Assert.True(floor.distance > placed.scale * 0.85f, $"{floor.distance} at scale {placed.scale}");
         }
 
         static PropGroup Group(GameObject prefab, PropSurface surface, int max) => new PropGroup

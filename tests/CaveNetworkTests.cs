@@ -167,7 +167,7 @@ namespace UltimateProceduralCaves.Tests
         }
 
         [Fact]
-        public void NoTunnelOrRoomCarvingReachesTheWorldsFloorOrSides()
+        public void NoTunnelOrRoomCarvingReachesTheWorldsFloorSidesOrSurface()
         {
             foreach (var (seed, coverage, chance, maxNodes) in new[] { (2024, 0.8f, 0.35f, 30), (555, 0.45f, 0.6f, 18) })
             {
@@ -181,8 +181,8 @@ namespace UltimateProceduralCaves.Tests
 
             // The default world (4×2×4 chunks of 16 m) with the modules' defaults keeps a network of its size:
             // the rooms keep their own wall instead of thickening the whole network's. Without a Chambers
-            // module the network's own chamber spheres keep inside too.
-            foreach (var (seed, withChambers) in new[] { (7331, true), (99, true), (99, false), (2024, false) })
+            // module the network's own chamber spheres keep inside too. Under the surface a Dome's vault keeps its roof (seed 1).
+            foreach (var (seed, withChambers) in new[] { (1, true), (99, true), (99, false), (2024, false) })
             {
                 var net = GenerateInside(new Vector3Int(4, 2, 4), 16f, withChambers, n => n.seed = seed);
                 Assert.True(net.Network.NodeCount >= 20, $"seed {seed}");
@@ -192,7 +192,8 @@ namespace UltimateProceduralCaves.Tests
         }
 
         // A network (with a Chambers module's rooms or its own chamber spheres) in a world of chunks × size metres
-        // around the origin; every carve op keeps its radius, wall noise and soft rim inside the world's floor and sides.
+        // around the origin; every carve op keeps its radius, wall noise and soft rim inside the world's floor and sides,
+        // and its radius and wall noise under the surface.
         static CaveNetworkModule GenerateInside(Vector3Int chunks, float size, bool withChambers, Action<CaveNetworkModule> configure)
         {
             var world = TestWorld.Create();
@@ -208,6 +209,8 @@ namespace UltimateProceduralCaves.Tests
                 Vector3 c = op.center;
                 float room = Mathf.Min(c.y + half.y, Mathf.Min(half.x - Mathf.Abs(c.x), half.z - Mathf.Abs(c.z)));
                 Assert.True(room >= op.radius + Mathf.Abs(op.noiseAmplitude) + op.blendMargin, $"seed {net.seed}: {c} r {op.radius}");
+                float surface = world.GetComponent<DensityGenerator>().SurfaceHeight(c.x, c.z);
+                Assert.True(c.y + op.radius + Mathf.Abs(op.noiseAmplitude) < surface, $"seed {net.seed}: {c} r {op.radius} under {surface}");
             }
             return net;
         }

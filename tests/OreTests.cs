@@ -20,7 +20,7 @@ namespace UltimateProceduralCaves.Tests
             var iron = Profile("Iron", OreType.Iron, OreKind.MetalVein, p => { p.onFloor = p.onCeiling = false; p.minSpacing = 4f; p.pieceLength = new Vector2(2f, 2.5f); });
             var crystal = Profile("Crystal", OreType.Crystal, OreKind.CrystalCluster, p => { p.onWalls = false; p.emissionColor = Color.cyan; p.emissionIntensity = 2f; });
             var gem = Profile("Gem", OreType.RareNode, OreKind.Gem, p => { p.renderMode = OreRenderMode.Prefab; p.prefabOverride = GemPrefab(); });
-            ore.oreProfiles = new List<OreProfile> { iron, crystal, gem };
+            ore.oreProfiles = new List<OreProfile> { null, iron, crystal, gem };   // an empty slot keeps each deposit on its profile
             ore.density = 1f;
             ore.probeStep = 1f;
             ore.raysPerProbe = 8;

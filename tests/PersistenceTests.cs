@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEditor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -23,13 +24,20 @@ namespace UltimateProceduralCaves.Tests
             Assert.Single(world.Deformer.Operations);
             Assert.True(TestWorld.Down(-5f, 6f, out var hole));
             Assert.True(hole.point.y < surface.point.y - 2f);
+
+            // Another scene's world at the default Save Id keeps a save of its own.
+            TestWorld.Stop();
+            world = TestWorld.Create(keepSaves: true);
+            SceneManager.ActiveSceneName = "Another scene";
+            TestWorld.Play();
+            Assert.Empty(world.Deformer.Operations);
         }
 
         [Fact]
         public void DiggingSavedInPlayGoesIntoTheScenesAssetWhichTheEditorsTerrainShowsAfterPlay()
         {
             var world = TestWorld.Create();
-            world.GenerateLandscape();   // baked in the scene
+            world.gameObject.AddComponent<CaveNetworkModule>().GenerateNetwork();   // baked in the scene with its tunnels
             // Leaving Play reloads the scene as it was before Play, before the scripts hear of edit mode.
             EditorApplication.playModeStateChanged += Reload;
             void Reload(PlayModeStateChange state)
@@ -39,6 +47,7 @@ namespace UltimateProceduralCaves.Tests
                 world.SavedDigging = null;
                 world.Deformer.ClearOperations();
                 world.GenerateLandscape();
+                world.Deformer.SetBakedOperations(null, false);   // the deformer holds no module edits
             }
             TestWorld.Play();
             Assert.True(TestWorld.Down(-5f, 6f, out var surface));
@@ -50,6 +59,11 @@ namespace UltimateProceduralCaves.Tests
             Assert.Same(asset, world.SavedDigging);
             Assert.True(TestWorld.Down(-5f, 6f, out var hole));
             Assert.True(hole.point.y < surface.point.y - 2f);
+            // The chunks the dig touched keep their tunnels: the terrain is what a full rebuild gives.
+            int[] Triangles() => world.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh.triangles.Length).ToArray();
+            var shown = Triangles();
+            world.GenerateLandscape();
+            Assert.Equal(shown, Triangles());
         }
 
         [Theory]
@@ -106,6 +120,7 @@ namespace UltimateProceduralCaves.Tests
             world.ClearDestruction();
             Assert.False(File.Exists(LandscapeDestructionStore.GetSavePath(world.SaveId)));
             Assert.Empty(world.Deformer.Operations);
+            Assert.Empty(world.SavedDigging.operations);   // nor does the Saved Digging asset replay it next Play
         }
     }
 }

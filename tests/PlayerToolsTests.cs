@@ -171,7 +171,10 @@ namespace UltimateProceduralCaves.Tests
             source.AddComponent<Light>();
             var prefab = PrefabUtility.SaveAsPrefabAsset(source, "Assets/Plain Bulb.prefab");
             Object.DestroyImmediate(source);
-            TestWorld.Set(player.AddComponent<LightBulbThrower>(), "bulbPrefab", prefab);
+            // Not under the camera, it throws from the main camera; a long cooldown holds back no first throw.
+            var thrower = new GameObject("Thrower").AddComponent<LightBulbThrower>();
+            TestWorld.Set(thrower, "bulbPrefab", prefab);
+            TestWorld.Set(thrower, "throwCooldown", 30f);
             var warnings = new List<string>();
             Application.LogCallback listen = (message, trace, type) => { if (type == LogType.Warning) warnings.Add(message); };
             Application.logMessageReceived += listen;
@@ -270,6 +273,19 @@ namespace UltimateProceduralCaves.Tests
             var builder = new GameObject("Builder").AddComponent<Builder>();
             TestWorld.Step(20);
             Vector3 feet = player.transform.position + Vector3.down;
+
+            // A bulb thrown looking down lands in the body, which it passes through: no lift.
+            var bulb = new GameObject("Bulb");
+            bulb.AddComponent<SphereCollider>().radius = 0.25f;
+            bulb.AddComponent<Rigidbody>();
+            var thrower = player.AddComponent<LightBulbThrower>();
+            TestWorld.Set(thrower, "bulbPrefab", PrefabUtility.SaveAsPrefabAsset(bulb, "Assets/Bulb.prefab"));
+            Object.DestroyImmediate(bulb);
+            Mouse.current.delta.Set(new Vector2(0f, -600f));   // 60° down
+            TestWorld.Step(1);
+            Assert.True(thrower.TryThrow());
+            TestWorld.Step(2);
+            Assert.Equal(feet.y + 1f, player.transform.position.y, 2);
 
             builder.act = () => world.Fill(feet, 1f);
             TestWorld.Step(1);

@@ -96,13 +96,20 @@ namespace UltimateProceduralCaves.Tests
             Assert.NotNull(material.GetTexture("ramp"));
             Assert.Equal(32f, material.GetFloat("boundsY"));
             Assert.Equal(world.ColorRamp.normalOffsetWeight, material.GetFloat("normalOffsetWeight"));
+
+            // A reloaded world (a copy keeps what is saved) rebuilds its chunks with the material its ramp drives.
+            var copy = Object.Instantiate(world.gameObject, Vector3.zero, Quaternion.identity).GetComponent<ProceduralWorldGenerator>();
+            copy.GenerateLandscape();
+            Assert.Same(copy.ColorRamp.material, copy.GetComponentInChildren<Chunk>().GetComponent<MeshRenderer>().sharedMaterial);
         }
 
         [Fact]
         public void AutoRemakeAfterEditRebuildsTheTerrainOnAnInspectorChange()
         {
             var world = TestWorld.Create();
-            world.GenerateLandscape();
+            var net = world.gameObject.AddComponent<CaveNetworkModule>();
+            net.GenerateNetwork();
+            bool Tunnel() => Physics.Raycast(net.Network.nodes[0].position, Vector3.up, 30f);   // its roof, seen from inside
             var density = world.GetComponent<NoiseDensityGenerator>();
             float Ground() { Assert.True(TestWorld.Down(3f, 3f, out var hit)); return hit.point.y; }
             float before = Ground();
@@ -111,8 +118,10 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(before, Ground());
             TestWorld.Set(world, "autoRemakeAfterEdit", true);   // a change on the generator
             Assert.Equal(before - 4f, Ground(), 3);
+            world.Deformer.SetBakedOperations(null, false);   // a reopened scene's deformer holds no module edits
             TestWorld.Set(density, "groundLevel", 8f);   // on a component it brought
             Assert.Equal(before, Ground(), 3);
+            Assert.True(Tunnel());
         }
 
         [Fact]
@@ -127,6 +136,8 @@ namespace UltimateProceduralCaves.Tests
             Assert.Equal(0f, sun.intensity);
             world.enabled = false;
             Assert.Equal(1.3f, sun.intensity);
+            world.enabled = true;
+            Assert.Equal(0f, sun.intensity);
         }
 
         [Fact]
@@ -187,10 +198,14 @@ namespace UltimateProceduralCaves.Tests
                 old = chunks.Select(MeshOf).ToArray();
                 world.Dig(ground.point, 3f);   // where four chunks meet
                 Assert.Equal(0, Built());
+                // A chunk waiting for its collider keeps the ground it had.
+                bool Floored() => new[] { -6f, 6f }.All(x => new[] { -6f, 6f }.All(z => TestWorld.Down(x, z, out _)));
                 TestWorld.Step(1);
                 Assert.Equal((2, 1), (Built(), Baked()));   // ChunkRebuildsPerFrame
+                Assert.True(Floored());
                 TestWorld.Step(1);
                 Assert.Equal((4, 2), (Built(), Baked()));
+                Assert.True(Floored());
                 TestWorld.Step(3);
                 Assert.Equal((4, 4), (Built(), Baked()));
             }
