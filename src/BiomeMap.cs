@@ -37,7 +37,7 @@ namespace UltimateProceduralCaves
             var depths = ComputeDepths(graph);
 
             // Seeds for the rooms a profile claims are reserved from the budget (capped so they
-            // can't crowd out the backbone) so max_biome_seeds stays a hard cap on the FINAL count.
+            // can't crowd out the backbone) so maxSeeds stays a hard cap on the FINAL count.
             int reserved = 0;
             if (rooms != null)
                 for (int r = 0; r < rooms.Count; r++)

@@ -101,7 +101,7 @@ namespace UltimateProceduralCaves
                 floorY = topY - height + wall,
                 fallbackTopY = topY,
                 topMargin = Mathf.Max(tunnelRadius.y, chamberRadius.y * 1.15f) + wallNoise + 1f,
-                surfaceY = surface != null ? surface.SurfaceHeight : (Func<float, float, float>)null,
+                surfaceY = surface != null ? surface.SurfaceHeight : null,
                 coverage = coverage,
                 density = density,
                 junctions = junctions,

@@ -140,7 +140,7 @@ namespace UltimateProceduralCaves
             BiomeModule biomes = Biomes;
             bool mix = biomes != null && biomes.ZoneCount > 0;
 
-            // 1. candidates from the graph (the authority): tunnels + rooms.
+            // Candidates from the graph (the authority): tunnels + rooms.
             IReadOnlyList<CaveRoom> rooms = Chambers != null ? Chambers.Rooms : null;
             var settings = new OreField.Settings
             {
@@ -197,7 +197,6 @@ namespace UltimateProceduralCaves
             // An empty list leaves no holder at all.
             if (deposits == null || deposits.Count == 0) return;
 
-            List<OreProfile> profiles = oreProfiles;
             _holder = new GameObject(HolderName).transform;
             // The holder and its children are marked not to be saved, so the visuals are always
             // rebuilt from the serialized deposits.
@@ -206,7 +205,7 @@ namespace UltimateProceduralCaves
             _instances.Clear();
 
             for (var i = 0; i < deposits.Count; i++)
-                _instances.Add(BuildDeposit(deposits[i], ProfileFor(deposits[i], profiles)));
+                _instances.Add(BuildDeposit(deposits[i], ProfileFor(deposits[i], oreProfiles)));
         }
 
         // ============================================================== harvesting (removable)

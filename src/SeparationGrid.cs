@@ -7,13 +7,13 @@ namespace UltimateProceduralCaves
     internal sealed class SeparationGrid
     {
         private readonly Dictionary<long, List<Vector3>> _cells;
-        private readonly float _cell;
+        private readonly float _cellSize;
 
         public SeparationGrid(float cellSize, int capacity = 256)
         {
             // The cell size is floored at 0.01 so the divisions below never use zero and the cell
             // indices stay bounded.
-            _cell = Mathf.Max(0.01f, cellSize);
+            _cellSize = Mathf.Max(0.01f, cellSize);
             _cells = new Dictionary<long, List<Vector3>>(capacity);
         }
 
@@ -23,10 +23,10 @@ namespace UltimateProceduralCaves
             // Enough cells are searched to cover minSpacing in every axis, for example spacing 3
             // with cell 2 gives ring 2, a 5x5x5 block; a cell much smaller than the spacing makes
             // this block large.
-            int ring = Mathf.CeilToInt(minSpacing / _cell);
-            int cx = Mathf.FloorToInt(p.x / _cell);
-            int cy = Mathf.FloorToInt(p.y / _cell);
-            int cz = Mathf.FloorToInt(p.z / _cell);
+            int ring = Mathf.CeilToInt(minSpacing / _cellSize);
+            int cx = Mathf.FloorToInt(p.x / _cellSize);
+            int cy = Mathf.FloorToInt(p.y / _cellSize);
+            int cz = Mathf.FloorToInt(p.z / _cellSize);
             for (int dx = -ring; dx <= ring; dx++)
                 for (int dy = -ring; dy <= ring; dy++)
                     for (int dz = -ring; dz <= ring; dz++)
@@ -42,7 +42,7 @@ namespace UltimateProceduralCaves
 
         public void Add(Vector3 p)
         {
-            long key = Key(Mathf.FloorToInt(p.x / _cell), Mathf.FloorToInt(p.y / _cell), Mathf.FloorToInt(p.z / _cell));
+            long key = Key(Mathf.FloorToInt(p.x / _cellSize), Mathf.FloorToInt(p.y / _cellSize), Mathf.FloorToInt(p.z / _cellSize));
             if (!_cells.TryGetValue(key, out var cell))
             {
                 cell = new List<Vector3>(4);
@@ -54,7 +54,7 @@ namespace UltimateProceduralCaves
         private static long Key(int x, int y, int z)
         {
             // These large primes mix the three cell indices into one key; the key is not unique.
-            return (long)x * 73856093L ^ (long)y * 19349663L ^ (long)z * 83492791L;
+            return x * 73856093L ^ y * 19349663L ^ z * 83492791L;
         }
     }
 }

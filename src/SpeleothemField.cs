@@ -18,7 +18,7 @@ namespace UltimateProceduralCaves
         private const float VerticalDot = 0.5f;
 
         // Upper bound on the steps along one chain (a chain has one sphere more), so a long thin spike stays cheap to apply.
-        private const int MaxSpheres = 24;
+        private const int MaxSteps = 24;
 
         /// <summary>
         /// Zero or negative fields are replaced by defaults in Normalize before any use.
@@ -154,7 +154,7 @@ namespace UltimateProceduralCaves
             List<LandscapeDeformOperation> result)
         {
             // Spheres about half a base radius apart, so the chain reads as one smooth cone.
-            int n = Mathf.Clamp(Mathf.CeilToInt(length / (radius * 0.5f)), 3, MaxSpheres);
+            int n = Mathf.Clamp(Mathf.CeilToInt(length / (radius * 0.5f)), 3, MaxSteps);
             for (int i = 0; i <= n; i++)
             {
                 float t = (float)i / n;
@@ -171,7 +171,7 @@ namespace UltimateProceduralCaves
         {
             float height = ceiling.y - floor.y;
             float thinnest = Mathf.Min(floorRadius, ceilingRadius);
-            int n = Mathf.Clamp(Mathf.CeilToInt(height / (thinnest * 0.5f)), 3, MaxSpheres);
+            int n = Mathf.Clamp(Mathf.CeilToInt(height / (thinnest * 0.5f)), 3, MaxSteps);
             for (int i = 0; i <= n; i++)
             {
                 float t = (float)i / n;
