@@ -207,10 +207,7 @@ namespace UnityEngine
         }
 
         private static bool TryGetField(JsonObject jo, FieldInfo f, out JsonNode node)
-        {
-            if (jo.TryGetPropertyValue(f.Name, out node)) return true;
-            return false;
-        }
+            => jo.TryGetPropertyValue(f.Name, out node);
 
         private static bool TryRead(JsonNode node, Type t, object existing, int depth, out object value)
         {

@@ -109,12 +109,12 @@ namespace UnityEngine
                     if (contacts[i].depth > 1e-5f && (deepest < 0 || contacts[i].depth > contacts[deepest].depth)) deepest = i;
                 if (deepest < 0) break;
 
-                CapsuleContact k = contacts[deepest];
-                if (k.normal.y > 0.01f) flags |= CollisionFlags.Below;
-                else if (k.normal.y < -0.01f) flags |= CollisionFlags.Above;
+                CapsuleContact contact = contacts[deepest];
+                if (contact.normal.y > 0.01f) flags |= CollisionFlags.Below;
+                else if (contact.normal.y < -0.01f) flags |= CollisionFlags.Above;
                 else flags |= CollisionFlags.Sides;
                 // Walkable ground lifts the body straight up, so it neither slides down slopes nor slows going up them.
-                pos += k.normal.y >= walkable ? Vector3.up * (k.depth / k.normal.y) : k.normal * k.depth;
+                pos += contact.normal.y >= walkable ? Vector3.up * (contact.depth / contact.normal.y) : contact.normal * contact.depth;
             }
             return pos;
         }

@@ -99,14 +99,14 @@ namespace UnityEngine
             switch (format)
             {
                 case TextureFormat.RGBA32: case TextureFormat.ARGB32: case TextureFormat.BGRA32: case TextureFormat.R8: case TextureFormat.Alpha8:
-                    return new Color(Q(c.r), Q(c.g), Q(c.b), Q(c.a));
+                    return new Color(RoundTo8Bit(c.r), RoundTo8Bit(c.g), RoundTo8Bit(c.b), RoundTo8Bit(c.a));
                 case TextureFormat.RGB24:
-                    return new Color(Q(c.r), Q(c.g), Q(c.b), 1f);
+                    return new Color(RoundTo8Bit(c.r), RoundTo8Bit(c.g), RoundTo8Bit(c.b), 1f);
                 default:
                     return c;
             }
         }
-        static float Q(float v) => (float)Math.Round(Mathf.Clamp01(v) * 255f) / 255f;
+        static float RoundTo8Bit(float v) => (float)Math.Round(Mathf.Clamp01(v) * 255f) / 255f;
     }
 
     public class Texture2D : Texture
