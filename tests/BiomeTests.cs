@@ -8,7 +8,7 @@ namespace UltimateProceduralCaves.Tests
 {
     public class BiomeTests
     {
-        /// <summary>A built world with a cave network, chambers and a Biome Module over the given profiles.</summary>
+        /// <summary>A built world with a cave network, chambers and a Biome Module; each test gives it its profiles.</summary>
         static BiomeModule World()
         {
             var world = TestWorld.Create();

@@ -56,7 +56,7 @@ namespace UltimateProceduralCaves.Tests
         }
 
         [Fact]
-        public void BakedEditsComeBeforeTheDigAndAChainOfSpheresIsOneTunnel()
+        public void BakedEditsComeBeforeThePlayersEditsAndAChainOfSpheresIsOneTunnel()
         {
             var world = TestWorld.Create();
             TestWorld.Play();

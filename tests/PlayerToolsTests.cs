@@ -318,10 +318,10 @@ namespace UltimateProceduralCaves.Tests
             eye.AddComponent<Camera>();
             eye.transform.position = aimed.position + aimed.normal * 2.5f;
             eye.transform.rotation = Quaternion.LookRotation(-aimed.normal);
-            var dig = eye.AddComponent<LandscapeShovel>();
-            TestWorld.Set(dig, "digWithLeftMouse", false);
+            var terrainShovel = eye.AddComponent<LandscapeShovel>();
+            TestWorld.Set(terrainShovel, "digWithLeftMouse", false);
             var shovel = eye.AddComponent<OreShovel>();
-            TestWorld.Set(shovel, "terrainShovel", dig);
+            TestWorld.Set(shovel, "terrainShovel", terrainShovel);
             return (ore, shovel, aimed);
         }
 

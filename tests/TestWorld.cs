@@ -42,9 +42,9 @@ namespace UltimateProceduralCaves.Tests
             Step(frames);
         }
 
-        public static void Step(int frames, float seconds = 1f / 60f)
+        public static void Step(int frames, float secondsPerFrame = 1f / 60f)
         {
-            Time.captureDeltaTime = seconds;
+            Time.captureDeltaTime = secondsPerFrame;
             for (int i = 0; i < frames; i++) EditorApplication.Step();
         }
 
